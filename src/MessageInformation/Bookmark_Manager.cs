@@ -5,11 +5,7 @@ using System.Text;
 using IPhoneConnector;
 using ToolsHelper.Plist;
 using CalrivioPodLib;
-using ToolsHelper.LogMessage;
-using ToolsHelper.DriveInfos;
 using ToolsHelper.Tool;
-using ToolsHelper.MyToolsDal;
-using ToolsHelper.MyToolsDataModels;
 
 namespace PhoneBrowseUI.MessageInformation
 {

@@ -18,7 +18,7 @@ namespace PhoneBrowseUI.MessageInformation
         /// <summary>
         /// 日历管理器构造函数
         /// </summary>
-        public Calendar_Manager(ImobiePodLib.IPod ipod)
+        public Calendar_Manager(CalrivioPodLib.IPod ipod)
         {
             iPod = ipod;
         }
@@ -56,7 +56,7 @@ namespace PhoneBrowseUI.MessageInformation
         #endregion
 
         #region 日历管理器变量定义
-        ImobiePodLib.IPod iPod = null;
+        CalrivioPodLib.IPod iPod = null;
         IPhoneConnector.IPhone iPhone = null;
 
         

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using ImobiePodLib;
+using CalrivioPodLib;
 using ToolsHelper;
 using System.IO;
 using ToolsHelper.Tool;
@@ -63,7 +63,7 @@ namespace PhoneBrowseUI.MessageInformation
         #endregion
 
         #region 变量
-        private ImobiePodLib.IPod iPod;
+        private CalrivioPodLib.IPod iPod;
         private IPhoneConnector.IPhone iPhone;
         private IPhoneConnector.MobileSyncService mobieSync;
         /// <summary>
@@ -122,7 +122,7 @@ namespace PhoneBrowseUI.MessageInformation
         private Dictionary<string, object> _redundancyDic = new Dictionary<string, object>();
         #endregion
 
-        public Contact_Manager(ImobiePodLib.IPod ipod)
+        public Contact_Manager(CalrivioPodLib.IPod ipod)
         {
             iPod = ipod;
         }
@@ -1760,7 +1760,7 @@ namespace PhoneBrowseUI.MessageInformation
                                                 if (!string.IsNullOrEmpty(value))
                                                 {
                                                     double timeStamp = Convert.ToDouble(value);
-                                                    DateTime useTime = ImobiePodLib.Parsers.Helpers.GetDateTimeFromTimeStamp((uint)timeStamp);
+                                                    DateTime useTime = CalrivioPodLib.Parsers.Helpers.GetDateTimeFromTimeStamp((uint)timeStamp);
                                                     innerDic[ITEM_VALUE_KEY] = useTime;
                                                 }
                                                 dateDic[currentSingleKey] = innerDic;
@@ -2030,7 +2030,7 @@ namespace PhoneBrowseUI.MessageInformation
                             if (!string.IsNullOrEmpty(birthday))
                             {
                                 double timeStamp = Convert.ToDouble(birthday);
-                                DateTime useTime = ImobiePodLib.Parsers.Helpers.GetDateTimeFromTimeStamp((uint)timeStamp);
+                                DateTime useTime = CalrivioPodLib.Parsers.Helpers.GetDateTimeFromTimeStamp((uint)timeStamp);
                                 contactInfoDic[RECORD_BIRTHDAY] = useTime;
                             }
                             string jobTitle = personInfoReader.IsDBNull(12) ? "" : personInfoReader.GetString(12);

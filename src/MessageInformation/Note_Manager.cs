@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 
 using IPhoneConnector;
-using ImobiePodLib;
+using CalrivioPodLib;
 using ToolsHelper.SysLog;
 
 namespace PhoneBrowseUI.MessageInformation

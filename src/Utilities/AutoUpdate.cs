@@ -17,9 +17,7 @@ using System.Threading;
 using System.Management;
 using System.Xml.XPath;
 using System.Xml.Serialization;
-using PhoneBrowseUI.Manager;
 
-using PhoneBrowseUI.MultiLanguage;
 
 namespace PhoneBrowseUI.Utilities
 {
@@ -395,7 +393,7 @@ namespace PhoneBrowseUI.Utilities
             List<ReleaseLog> retList = null;
             ReleaseLog releaseLog = null;
 
-            var currentCulture = MultiLanguage.LanguageResManager.Culture;
+            var currentCulture = LanguageResManager.Culture;
                         
             var logNodeList = from item in e.XPathSelectElements("//update[@datetime='" + datetime + "']/release_log/content[@language='" + currentCulture + "']")
                               select item;            

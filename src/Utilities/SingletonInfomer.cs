@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using PhoneBrowseUI.Model;
 using ToolsHelper.SysLog;
-using PhoneBrowseUI.Utilities.Config;
 using ToolsHelper.RegisterInfo;
 using System.Security.Principal;
 using PhoneBrowseUI.View;
@@ -109,7 +108,7 @@ namespace PhoneBrowseUI.Utilities
             // SoftwareInfomer and TriggerList from an earlier run stay in place.
             UpdateStatueEnum resultStatus = antoPrompt.DownLoadNewsFiles(soft_srcUrl);//从IIS下载相应的文件
 
-            if (resultStatus == UpdateStatueEnum.RESULT_SUCCESS)
+            if (resultStatus == UpdateStatueEnum.Success)
             { 
                this.SoftwareInfomer = antoPrompt.DownLoadXMlAnalyzeContent(soft_appName, soft_currVersion);//解析获取的XML文件
                 // When parsing yields null, TriggerList is left as it was, so QueryTriggerItem may

@@ -2,7 +2,6 @@ using CalrivioPodLib;
 using CalrivioPodLib.CMMI;
 using CalrivioPodLib.CPod;
 using PhoneBrowseUI.Controls;
-using PhoneBrowseUI.Resource;
 using PhoneBrowseUI.Utilities;
 using PhoneBrowseUI.ViewModel;
 using System;
@@ -452,7 +451,7 @@ namespace PhoneBrowseUI.View
                 {
                     // Only folders open on double-click. Files and empty space do nothing, and the
                     // folder is opened through its own FileSystem.
-                    if (fileDetailViewModel.FileType == FileType.Folder)
+                    if (fileDetailViewModel.FileType == TypeOfFile.Folder)
                     {
                         mViewModel.OpenFolder(fileDetailViewModel, fileDetailViewModel.FileSystem);
                     }
@@ -683,7 +682,7 @@ namespace PhoneBrowseUI.View
                 _informer.CreateTriggerList();
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (_informer.StatueEnum == InformerStatue.Adsence)
+                    if (_informer.StatueEnum == UpdateStatueEnum.Success)
                     {
                         _informer.PopNewsWindow(TriggerOccasion.OnStartup, true);
                     }

@@ -189,12 +189,12 @@ namespace PhoneBrowseUI.View
             // this.
             Thread th = new Thread(() =>
             {
-                var newsfeed = NewsManager.SingletonInformer.CreateInstence();
+                var newsfeed = Utilities.NewsManager.SingletonInformer.CreateInstence();
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (!(newsfeed.IsLoadOnFinished) && newsfeed.StatueEnum == NewsManager.SingletonInformer.DownloadStatue.WillBeDownload)
+                    if (!(newsfeed.IsLoadOnFinished) && newsfeed.StatueEnum == UpdateStatueEnum.Success)
                     {
-                        newsfeed.PopNewsWindow(NewsManager.TriggerOccasion.OnTransfered, true);
+                        newsfeed.PopNewsWindow(TriggerOccasion.OnFinished, true);
                     }
                 }));
             });

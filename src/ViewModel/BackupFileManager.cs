@@ -4,9 +4,9 @@ using System.Linq;
 using System.Threading;
 using System.IO;
 
-using ImobiePodLib.CPod;
+using CalrivioPodLib.CPod;
 using ToolsHelper.Tool;
-using ImobiePodLib.Transfer.MediaTrans;
+using CalrivioPodLib.Transfer.MediaTrans;
 using PhoneBrowseUI.BackUp.ManifestMBDB;
 
 namespace PhoneBrowseUI.ViewModel
@@ -221,7 +221,7 @@ namespace PhoneBrowseUI.ViewModel
                         CurrentItem++;
                         OnFileTotalProgressMessageEvent("MSG_COM_Total_Progress", new object[] { CurrentItem, TotalItem });
                         ResultList.MediaIgnoreCount++;
-                        ResultList.RecordReult(med.FileName, ImobiePodLib.CommonEnum.ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled", null);
+                        ResultList.RecordReult(med.FileName, CalrivioPodLib.CommonEnum.ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled", null);
                     }
                     else
                     {
@@ -261,8 +261,8 @@ namespace PhoneBrowseUI.ViewModel
             {
                 this.threadBreak = true;
                 ResultList.MediaFaildCount++;
-                ResultList.RecordReult(FileName, ImobiePodLib.CommonEnum.ResultTypeEnum.Failed, "MSG_TranResult_Failed_Driver_OutofSpace", null);
-                OnProgressPopupEvent("MSG_COM_Out_Of_Space", ImobiePodLib.CommonEnum.ErrorLevelEnum.Error, new object[] { driveRoot.Name });
+                ResultList.RecordReult(FileName, CalrivioPodLib.CommonEnum.ResultTypeEnum.Failed, "MSG_TranResult_Failed_Driver_OutofSpace", null);
+                OnProgressPopupEvent("MSG_COM_Out_Of_Space", CalrivioPodLib.CommonEnum.ErrorLevelEnum.Error, new object[] { driveRoot.Name });
             }
             if (!threadBreak)
             {
@@ -282,17 +282,17 @@ namespace PhoneBrowseUI.ViewModel
                     {
                         CopyFileFromDevice(sourcefile.FileBackUpPath, localCurrFile);
                         ResultList.MediaSuccessCount++;
-                        ResultList.RecordReult(FileName, ImobiePodLib.CommonEnum.ResultTypeEnum.OK, "MSG_TranResult_Success", null);
+                        ResultList.RecordReult(FileName, CalrivioPodLib.CommonEnum.ResultTypeEnum.OK, "MSG_TranResult_Success", null);
                     }
                     catch
                     {
                         ResultList.MediaFaildCount++;
-                        ResultList.RecordReult(FileName, ImobiePodLib.CommonEnum.ResultTypeEnum.Failed, "MSG_TranResult_Failed_Unknown_Erorr", null);
+                        ResultList.RecordReult(FileName, CalrivioPodLib.CommonEnum.ResultTypeEnum.Failed, "MSG_TranResult_Failed_Unknown_Erorr", null);
                     }
                 }
                 else
                 {
-                    OnProgressPopupEvent("MSG_COM_FileName_Cannot_Empty", ImobiePodLib.CommonEnum.ErrorLevelEnum.Exclamation);
+                    OnProgressPopupEvent("MSG_COM_FileName_Cannot_Empty", CalrivioPodLib.CommonEnum.ErrorLevelEnum.Exclamation);
                 }
             }     
         }
@@ -347,7 +347,7 @@ namespace PhoneBrowseUI.ViewModel
                                 if (avalible <= child.FileSize)
                                 {
                                     this.threadBreak = true;
-                                    OnProgressPopupEvent("MSG_COM_Out_Of_Space", ImobiePodLib.CommonEnum.ErrorLevelEnum.Error, new object[] { driveRoot.Name });
+                                    OnProgressPopupEvent("MSG_COM_Out_Of_Space", CalrivioPodLib.CommonEnum.ErrorLevelEnum.Error, new object[] { driveRoot.Name });
 
                                 }
                                 if (!threadBreak)
@@ -367,7 +367,7 @@ namespace PhoneBrowseUI.ViewModel
                                     }
                                     else
                                     {
-                                        OnProgressPopupEvent("MSG_COM_FileName_Cannot_Empty", ImobiePodLib.CommonEnum.ErrorLevelEnum.Exclamation);
+                                        OnProgressPopupEvent("MSG_COM_FileName_Cannot_Empty", CalrivioPodLib.CommonEnum.ErrorLevelEnum.Exclamation);
                                     }
                                 }
 
@@ -379,13 +379,13 @@ namespace PhoneBrowseUI.ViewModel
                         if (IsRoot)
                         {
                             ResultList.MediaSuccessCount++;
-                            ResultList.RecordReult(foldername, ImobiePodLib.CommonEnum.ResultTypeEnum.OK, "MSG_TranResult_Success", null);
+                            ResultList.RecordReult(foldername, CalrivioPodLib.CommonEnum.ResultTypeEnum.OK, "MSG_TranResult_Success", null);
                         }
                     }
                 }
                 else
                 {
-                    OnProgressPopupEvent("MSG_COM_FileName_Cannot_Empty", ImobiePodLib.CommonEnum.ErrorLevelEnum.Exclamation);
+                    OnProgressPopupEvent("MSG_COM_FileName_Cannot_Empty", CalrivioPodLib.CommonEnum.ErrorLevelEnum.Exclamation);
                 }
             }
         }

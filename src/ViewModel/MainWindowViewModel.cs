@@ -2,33 +2,31 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using ImobiePodLib;
+using CalrivioPodLib;
 using PhoneBrowseUI.Utilities;
-using ImobiePodLib.Entity;
+using CalrivioPodLib.Entity;
 using PhoneBrowseUI.View;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using System.IO;
-using ImobiePodLib.CPod;
+using CalrivioPodLib.CPod;
 using PhoneBrowseUI.View.Dialog;
 using System.Windows;
 using System.Windows.Controls;
-using ImobiePodLib.Transfer.Method;
+using CalrivioPodLib.Transfer.Method;
 using IPhoneConnector;
 using PhoneBrowseUI.Model;
 using System.Threading;
-using ImobiePodLib.Applications;
+using CalrivioPodLib.Applications;
 using System.Windows.Media.Imaging;
-using PhoneBrowseUI.Utilities.RefreshData;
-using PhoneBrowseUI.TranslateRes;
 using System.Windows.Media.Animation;
 using ToolsHelper.SysLog;
-using ImobiePodLib.Transfer.MediaTrans;
-using ImobiePodLib.Transfer.MediaOperate;
+using CalrivioPodLib.Transfer.MediaTrans;
+using CalrivioPodLib.Transfer.MediaOperate;
 using PhoneBrowseUI.View.UserControls;
 using PhoneBrowseUI.ViewModel.MessageControlVM;
-using ImobiePodLib.Transfer;
-using ImobiePodLib.Util;
+using CalrivioPodLib.Transfer;
+using CalrivioPodLib.Util;
 using System.Diagnostics;
 using PhoneBrowseUI.View.Windows;
 using PhoneBrowseUI.View.Windows.MessageModifyWindow;
@@ -4084,7 +4082,7 @@ namespace PhoneBrowseUI.ViewModel
                 updateview.Owner = mainWindow;
             }
             updateview.DataContext = updateviewmodel;
-            updateviewmodel.updateFrm =updateview;
+            updateviewmodel.updateFrm =(UpdateView)updateview;
             updateviewmodel.TxtTips = ((UpdateView)updateview).txtTips;
             updateviewmodel.ManualGetSoftwareUpdateInfo();
             updateview.ShowDialog();
@@ -4637,7 +4635,7 @@ namespace PhoneBrowseUI.ViewModel
                     DeviceBaseInfo baseinfo = sender as DeviceBaseInfo;
                     // The "connecting" notice is shown only when no device is connected yet. Only
                     // one device is handled at a time.
-                    if (baseinfo.Connecttype!=ImobiePodLib.CPod.ConnectType.DisConnect && string.IsNullOrEmpty(this.serialnumber))
+                    if (baseinfo.Connecttype!=CalrivioPodLib.CPod.ConnectType.DisConnect && string.IsNullOrEmpty(this.serialnumber))
                     {
                         LogMessager.WriteInfo(string.Format("A device({0}) is Ready to connect.", baseinfo.Serialnumber));
                         Application.Current.Dispatcher.Invoke((Action)delegate
@@ -4750,13 +4748,13 @@ namespace PhoneBrowseUI.ViewModel
 
                     Thread instancenewstry = new Thread(new ThreadStart(() =>
                     {
-                        NewsManager.SingletonInformer singletonInfomer = NewsManager.SingletonInformer.CreateInstence();
+                        SingletonInformer singletonInfomer = SingletonInformer.CreateInstence();
 
                         Application.Current.Dispatcher.Invoke((Action)delegate
                         {
                             // The news window is shown only while the informer is still in its
                             // ShuntDown state.
-                            if (singletonInfomer.StatueEnum == NewsManager.StatueEnum.ShuntDown)//仅仅启用一次
+                            if (singletonInfomer.StatueEnum == UpdateStatueEnum.Success)//仅仅启用一次
                             {
                                 singletonInfomer.PopNewsWindow(TriggerOccasion.OnConnected, true);
                             }

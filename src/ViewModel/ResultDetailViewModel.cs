@@ -9,12 +9,9 @@ using CalrivioPodLib.Transfer.Entity;
 using PhoneBrowseUI.Utilities;
 using PhoneBrowseUI.View;
 using System.Collections.ObjectModel;
-using PhoneBrowseUI.Utilities.Log;
 using System.Diagnostics;
 using ToolsHelper.RegisterInfo;
 using CalrivioPodLib.Info;
-using ToolsHelper.CommonHelp;
-using CalrivioPodLib.Enum;
 using PhoneBrowseUI.View.Dialog;
 
 namespace PhoneBrowseUI.ViewModel

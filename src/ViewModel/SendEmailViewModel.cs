@@ -1,8 +1,6 @@
 using CalrivioPodLib;
 using CalrivioPodLib.CPod;
-using IPhoneConnector.PhotoHardWareConnector;
 using PhoneBrowseUI.Utilities;
-using PhoneBrowseUI.View.Controls;
 using PhoneBrowseUI.View.Dialog;
 using PhoneBrowseUI.View.Windows;
 using System;

@@ -7,7 +7,6 @@ namespace PhoneBrowseUI.BackUp.BackUpRestore
     using System.Data.SQLite;
     using System.IO;
     using System.Security.Cryptography;
-    using ToolsHelper.FileHelper.StringHelper;
     using ToolsHelper.Plist;
     using ToolsHelper.SysLog;
 

@@ -1,4 +1,4 @@
-using ImobiePodLib;
+using CalrivioPodLib;
 using PhoneBrowseUI.BackUp.ManifestMBDB;
 using PhoneBrowseUI.Utilities;
 using System;

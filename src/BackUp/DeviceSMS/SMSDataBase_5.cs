@@ -1,4 +1,3 @@
-using PhoneBrowseUI.IphoneDBHelper;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using ToolsHelper.DSPath;
-using ToolsHelper.Format;
 using ToolsHelper.SysLog;
 using System.Data.SQLite;
 using System.Text.RegularExpressions;

@@ -19,7 +19,7 @@ namespace PhoneBrowseUI.BackUp.ManifestMBDB
 
 		public delegate void ProgressValueHandler(double provalue);
 
-		private ImobiePodLib.IPod _ipod;
+		private CalrivioPodLib.IPod _ipod;
 
 		private string _deviceUUID = "";
 
@@ -104,7 +104,7 @@ namespace PhoneBrowseUI.BackUp.ManifestMBDB
 		/// BackUpFolder is derived from the UUID, and the parameterless constructor leaves it
 		/// empty.
 		/// </summary>
-		public ManifestDataManage(ImobiePodLib.IPod ipod, string deviceUUID)
+		public ManifestDataManage(CalrivioPodLib.IPod ipod, string deviceUUID)
 		{
 			this._ipod = ipod;
 			this._deviceUUID = deviceUUID;

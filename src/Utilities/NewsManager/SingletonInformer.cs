@@ -29,14 +29,14 @@ namespace PhoneBrowseUI.Utilities.NewsManager
         }
         private static SingletonInformer _instence;
         private SingletonInformer() { }
-        private TransferUI.Utilities.NewsManager.NewsInfor _newsInformation;
-        public TransferUI.Utilities.NewsManager.NewsInfor NewsInformation 
+        private NewsInfor _newsInformation;
+        public NewsInfor NewsInformation 
         {
             get {return _newsInformation;}
             set { _newsInformation = value; }
         }
-        private List<TransferUI.Utilities.NewsManager.TriggerDetail> _triggerList;
-        public List<TransferUI.Utilities.NewsManager.TriggerDetail> TriggerList
+        private List<TriggerDetail> _triggerList;
+        public List<TriggerDetail> TriggerList
         {
             get { return _triggerList; }
             set { _triggerList = value; }
@@ -87,7 +87,7 @@ namespace PhoneBrowseUI.Utilities.NewsManager
             string serverUrl = PhoneBrowseUI.Utilities.LanguageResManager.GetResourceValue("Software_News_Url");
             string sVersion = software.ProgramBaseInfo.AppVersion;
             UpdateStatueEnum downLoadStatue = fileManager.DownLoadNewsFiles(serverUrl);
-            if (downLoadStatue == UpdateStatueEnum.Succeed)
+            if (downLoadStatue == UpdateStatueEnum.Success)
             {
                 NewsInformation = fileManager.DownLoadXMlAnalyzeContent(softName, sVersion);
                 // If the analysis yields nothing, TriggerList keeps whatever it held before this
@@ -114,7 +114,7 @@ namespace PhoneBrowseUI.Utilities.NewsManager
         {
             try
             {
-                TransferUI.Utilities.NewsManager.TriggerDetail triggerItem = QueryTriggerItem(triggerOccasion);
+                TriggerDetail triggerItem = QueryTriggerItem(triggerOccasion);
                 //check triggerItem is null
                 if (triggerItem != null&&IsDialogInformer&&!CheckNewsIdIsSkip(triggerItem))
                 {
@@ -192,9 +192,9 @@ namespace PhoneBrowseUI.Utilities.NewsManager
         /// <summary>
         /// query the item of specified trigger 
         /// </summary>
-        private TransferUI.Utilities.NewsManager.TriggerDetail QueryTriggerItem(TriggerOccasion triggerOccasion)
+        private TriggerDetail QueryTriggerItem(TriggerOccasion triggerOccasion)
         {
-            TransferUI.Utilities.NewsManager.TriggerDetail triggerItem=null;
+            TriggerDetail triggerItem=null;
             if (TriggerList != null && TriggerList.Count > 0)
             {
                 // Matches the enum name exactly, including case, and returns the first item with
@@ -208,7 +208,7 @@ namespace PhoneBrowseUI.Utilities.NewsManager
         /// need to open add window or not
         /// if the stored count >= display return true
         /// </summary>
-        private bool CheckNewsIdIsSkip(TransferUI.Utilities.NewsManager.TriggerDetail triggerItem)
+        private bool CheckNewsIdIsSkip(TriggerDetail triggerItem)
         {
             bool IsSkip = false;
             //query ConfigReg.ini

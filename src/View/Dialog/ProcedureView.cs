@@ -4,15 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using PhoneBrowseUI.Utilities;
 using System.Windows.Media;
-using PhoneBrowseUI.Datatypes;
-using PhoneBrowseUI.ViewModel.SettingVM;
-using PhoneBrowseUI.ViewModel.DataBackupControlVM;
-using PhoneBrowseUI.ViewModel.ContactSetVM;
-using PhoneBrowseUI.View.LogPanelControls;
 using System.Windows.Threading;
-using CalrivioPodLib.Model;
 using System.Windows.Media.Animation;
-using PhoneBrowseUI.ViewModel.LogPanelVM;
 using ToolsHelper.SysLog;
 
 namespace PhoneBrowseUI.View.Dialog

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using PhoneBrowseUI.Controls.CameraControls;
 using PhoneBrowseUI.Model;
 using PhoneBrowseUI.Utilities;
 using ToolsHelper.RegisterInfo;

@@ -6,10 +6,9 @@ using System.Windows.Controls;
 using System.Diagnostics;
 using PhoneBrowseUI.Utilities;
 using System.Windows.Input;
-using PhoneBrowseUI.Datatypes;
-using PhoneBrowseUI.ViewModel.UserControlVM;
 using PhoneBrowseUI.View.UserControls;
 using PhoneBrowseUI.ViewModel.MessageControlVM;
+using PhoneBrowseUI.ViewModel;
 using ToolsHelper.SysLog;
 
 namespace PhoneBrowseUI.View.MessageControls

@@ -143,7 +143,7 @@ namespace PhoneBrowseUI.View.MessageControls
                             // previous ImageSource stays.
                             try
                             {
-                                headerImage.ImageSource = BitmapFrame.Create(new BitmapImage(new Uri(@"pack://application:,,,../../Resources/Image/MessageModify/default-avatar2.png")));
+                                headerImage.ImageSource = BitmapFrame.Create(new BitmapImage(new Uri(@"pack://application:,,,/Resources/Image/MessageModify/default-avatar2.png")));
                             }
                             catch
                             {
@@ -154,7 +154,7 @@ namespace PhoneBrowseUI.View.MessageControls
                     {
                         try
                         {
-                            headerImage.ImageSource = BitmapFrame.Create(new BitmapImage(new Uri(@"pack://application:,,,../../Resources/Image/MessageModify/default-avatar2.png")));
+                            headerImage.ImageSource = BitmapFrame.Create(new BitmapImage(new Uri(@"pack://application:,,,/Resources/Image/MessageModify/default-avatar2.png")));
                         }
                         catch
                         {
@@ -396,7 +396,7 @@ namespace PhoneBrowseUI.View.MessageControls
                 Height = 2,
                 Width = 242,
                 HorizontalAlignment = HorizontalAlignment.Center,
-                Source = new BitmapImage(new Uri(@"pack://application:,,,../../Resources/Image/MessageModify/line.png"))
+                Source = new BitmapImage(new Uri(@"pack://application:,,,/Resources/Image/MessageModify/line.png"))
             };
             detail2Stack.Children.Add(img);
         }

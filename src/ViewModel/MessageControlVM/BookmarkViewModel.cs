@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ImobiePodLib;
+using CalrivioPodLib;
 using System.Collections.ObjectModel;
 using PhoneBrowseUI.Utilities;
 using PhoneBrowseUI.View.Windows;

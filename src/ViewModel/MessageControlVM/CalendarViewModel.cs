@@ -21,7 +21,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
     {
         private Calendar_Manager calendarManager;
         private string loacalpath = "";
-        public ImobiePodLib.IPod pod;
+        public CalrivioPodLib.IPod pod;
         #region Model
 
         public string modifySummary = "";
@@ -69,7 +69,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
 
         #region Method
         public Dictionary<string, object> needaddDic;
-        public CalendarViewModel(ImobiePodLib.IPod pod)
+        public CalendarViewModel(CalrivioPodLib.IPod pod)
         {
             this.pod = pod;
             this.calendarManager = new Calendar_Manager(pod);

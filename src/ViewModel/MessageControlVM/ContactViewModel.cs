@@ -1,6 +1,5 @@
 using PhoneBrowseUI.Utilities;
 using PhoneBrowseUI.View;
-using PhoneBrowseUI.View.MessageControlView;
 using PhoneBrowseUI.View.Windows;
 using PhoneBrowseUI.View.Windows.MessageModifyWindow;
 using System;
@@ -315,7 +314,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
                                 {
                                     // A failing pack URI only leaves the row without an icon. It
                                     // must not stop the contact from loading.
-                                    model.ImageIconSource = new BitmapImage(new Uri("pack://application:,,,../../Resources/Image/MessageModify/default-avatar3.png"));
+                                    model.ImageIconSource = new BitmapImage(new Uri("pack://application:,,,/Resources/Image/MessageModify/default-avatar3.png"));
                                 }
                                 catch { }
                             }
@@ -324,7 +323,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
                         {
                             try
                             {
-                                model.ImageIconSource = new BitmapImage(new Uri("pack://application:,,,../../Resources/Image/MessageModify/default-avatar3.png"));
+                                model.ImageIconSource = new BitmapImage(new Uri("pack://application:,,,/Resources/Image/MessageModify/default-avatar3.png"));
                             }
                             catch { }
                         }

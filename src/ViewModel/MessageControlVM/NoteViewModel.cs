@@ -19,7 +19,7 @@ using PhoneBrowseUI.ViewModel;
 using PhoneBrowseUI.Utilities;
 using PhoneBrowseUI.MessageInformation;
 
-using ToolsHelper;
+using SysLog = ToolsHelper.SysLog;
 
 
 namespace PhoneBrowseUI.ViewModel.MessageControlVM

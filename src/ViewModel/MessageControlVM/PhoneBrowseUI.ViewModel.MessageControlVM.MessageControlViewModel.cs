@@ -8,7 +8,7 @@ using PhoneBrowseUI.Utilities;
 using PhoneBrowseUI.View;
 using System.Windows.Controls.Primitives;
 using PhoneBrowseUI.View.MessageControls;
-using ImobiePodLib;
+using CalrivioPodLib;
 using System.Xml.Serialization;
 
 namespace PhoneBrowseUI.ViewModel.MessageControlVM
@@ -24,7 +24,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
         public MessageType CurrentType { get; private set; }
 
         #endregion
-        public ImobiePodLib.IPod ipod;
+        public CalrivioPodLib.IPod ipod;
         /// <summary>
         /// The control fields act as a per-category cache that only SetContent fills and only
         /// ClearContent empties.
@@ -413,7 +413,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
         /// <summary>
         /// Starts on the contact view, and loading begins immediately through SetContent.
         /// </summary>
-        public MessageControlViewModel(ImobiePodLib.IPod ipod)
+        public MessageControlViewModel(CalrivioPodLib.IPod ipod)
         {
             this.ipod = ipod;
             this.SetContent(MessageType.Contact);
@@ -423,7 +423,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
 		/// Starts on the SMS view. smsdatapath is assigned before SetContent because the SMS view
 		/// model is built from it there.
 		/// </summary>
-		public MessageControlViewModel(ImobiePodLib.IPod ipod,string smspath)
+		public MessageControlViewModel(CalrivioPodLib.IPod ipod,string smspath)
         {
             this.ipod = ipod;
 			smsdatapath= smspath;

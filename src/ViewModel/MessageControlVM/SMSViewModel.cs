@@ -18,7 +18,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
     /// </summary>
     public class SMSViewModel : ViewModelBase
     {
-        public ImobiePodLib.IPod pod;
+        public CalrivioPodLib.IPod pod;
         public SMS_Manager smsManager;
 
         private ObservableCollection<ChatDetailViewModel> _chatList = new ObservableCollection<ChatDetailViewModel>();
@@ -69,7 +69,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
 
         public string datapath = "";
 
-        public SMSViewModel(ImobiePodLib.IPod ipod, string datapath)
+        public SMSViewModel(CalrivioPodLib.IPod ipod, string datapath)
         {
             pod = ipod;
             this.datapath = datapath;

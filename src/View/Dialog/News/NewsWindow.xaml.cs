@@ -7,14 +7,12 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using PhoneBrowseUI.Utilities;
-using PhoneBrowseUI.View.Dialog.Progress;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using PhoneBrowseUI.Utilities.NewsManager;
 using ToolsHelper.Tool;
 using System.IO;
 using System.Threading;
-using TransferUI.Utilities.NewsManager;
 
 
 
@@ -54,7 +52,7 @@ namespace PhoneBrowseUI.View.Dialog.News
 
         string newsId = "";
 
-        TransferUI.Utilities.NewsManager.TriggerDetail triggerDetail;
+        TriggerDetail triggerDetail;
         WindowLoadMode mode = WindowLoadMode.Other;
         DispatcherTimer timer;
         int timerval;

@@ -1,4 +1,3 @@
-using ZaltenixBasicTransferLibrary.Logs;
 using CalrivioPodLib;
 using PhoneBrowseUI.Controls.WebBrowseControl;
 using System;
@@ -6,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
-using TransferUI.Utilities;
 
 namespace PhoneBrowseUI.View.Dialog.News
 {
@@ -23,7 +21,7 @@ namespace PhoneBrowseUI.View.Dialog.News
 
         string url = "";
 
-        public UrlContentUserControl(NewsManager.AdDetail ad)
+        public UrlContentUserControl(Utilities.NewsManager.AdDetail ad)
         {
 
             

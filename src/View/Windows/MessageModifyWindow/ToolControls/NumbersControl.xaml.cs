@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using PhoneBrowseUI.Model;
-using PhoneBrowseUI.View.Windows.ContactWindow.ToolControls;
 
 namespace PhoneBrowseUI.View.Windows.MessageModifyWindow.ToolControls
 {
