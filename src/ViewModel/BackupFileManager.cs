@@ -595,6 +595,7 @@ namespace PhoneBrowseUI.ViewModel
             }
             catch
             {
+                throw;
             }
         }
         #endregion
