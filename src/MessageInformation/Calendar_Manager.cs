@@ -338,9 +338,8 @@ namespace PhoneBrowseUI.MessageInformation
                                 
                                 if (eventDic == null)
                                 { 
-                                    // This stops at the first calendar with no events, so
-                                    // calendars after it in the dictionary never get the record.
-                                    break;
+                                    // A calendar with no events is skipped.
+                                    continue;
                                 }
                                 // The keys are copied first because the event dictionaries get new
                                 // entries while being walked.
@@ -670,10 +669,6 @@ namespace PhoneBrowseUI.MessageInformation
             return true;
         }
 
-        /// <summary>
-        /// Uses the data class "com.apple.Calendar", without the trailing s, unlike the query, edit
-        /// and delete methods.
-        /// </summary>
         public void InsertCalendars(Dictionary<string, object> allcalendars)
         {
             List<object> msg_obj_array = null;
@@ -692,7 +687,7 @@ namespace PhoneBrowseUI.MessageInformation
             //SDMessageSyncDataClassWithDevice
             msg_obj_array = new List<object>();
             msg_obj_array.Add("SDMessageSyncDataClassWithDevice");
-            msg_obj_array.Add("com.apple.Calendar");
+            msg_obj_array.Add("com.apple.Calendars");
             msg_obj_array.Add("Notes-Device-Anchor");
             msg_obj_array.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             msg_obj_array.Add(106);
@@ -704,7 +699,7 @@ namespace PhoneBrowseUI.MessageInformation
             //SDMessageGetChangesFromDevice
             msg_obj_array = new List<object>();
             msg_obj_array.Add("SDMessageGetChangesFromDevice");
-            msg_obj_array.Add("com.apple.Calendar");
+            msg_obj_array.Add("com.apple.Calendars");
             strMessageSendOut = ToolsHelper.Plist.PListReadWrite.writeXml(msg_obj_array);
 
             replyMessage = SendMessageGetReply(strMessageSendOut, true);
@@ -712,7 +707,7 @@ namespace PhoneBrowseUI.MessageInformation
             //SDMessageAcknowledgeChangesFromDevice
             msg_obj_array = new List<object>();
             msg_obj_array.Add("SDMessageAcknowledgeChangesFromDevice");
-            msg_obj_array.Add("com.apple.Calendar");
+            msg_obj_array.Add("com.apple.Calendars");
             strMessageSendOut = ToolsHelper.Plist.PListReadWrite.writeXml(msg_obj_array);
 
             bool isSessionok = false;
@@ -747,7 +742,7 @@ namespace PhoneBrowseUI.MessageInformation
             //SDMessageGetChangesFromDevice
             msg_obj_array = new List<object>();
             msg_obj_array.Add("SDMessageGetChangesFromDevice");
-            msg_obj_array.Add("com.apple.Calendar");
+            msg_obj_array.Add("com.apple.Calendars");
             strMessageSendOut = ToolsHelper.Plist.PListReadWrite.writeXml(msg_obj_array);
 
             replyMessage = SendMessageGetReply(strMessageSendOut, true);
@@ -761,7 +756,7 @@ namespace PhoneBrowseUI.MessageInformation
             //SDMessageFinishSessionOnDevice
             msg_obj_array = new List<object>();
             msg_obj_array.Add("SDMessageFinishSessionOnDevice");
-            msg_obj_array.Add("com.apple.Calendar");
+            msg_obj_array.Add("com.apple.Calendars");
             strMessageSendOut = ToolsHelper.Plist.PListReadWrite.writeXml(msg_obj_array);
 
             replyMessage = SendMessageGetReply(strMessageSendOut, true);
@@ -769,7 +764,7 @@ namespace PhoneBrowseUI.MessageInformation
             //SDMessageDeviceFinishedSession
             msg_obj_array = new List<object>();
             msg_obj_array.Add("SDMessageDeviceFinishedSession");
-            msg_obj_array.Add("com.apple.Calendar");
+            msg_obj_array.Add("com.apple.Calendars");
             strMessageSendOut = ToolsHelper.Plist.PListReadWrite.writeXml(msg_obj_array);
 
             replyMessage = SendMessageGetReply(strMessageSendOut, true);
@@ -788,7 +783,7 @@ namespace PhoneBrowseUI.MessageInformation
         {
             List<object> msg_obj_array = new List<object>();                // Process changes message entries
             msg_obj_array.Add("SDMessageProcessChanges");
-            msg_obj_array.Add("com.apple.Calendar");
+            msg_obj_array.Add("com.apple.Calendars");
 
             // The caller's dictionary goes out as is, so it must already be shaped as record id to
             // record.

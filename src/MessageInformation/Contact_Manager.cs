@@ -846,27 +846,27 @@ namespace PhoneBrowseUI.MessageInformation
                     {
                         ChangeSingleKey(tempDic, newKey.ToString(), DOMAIN_URL);
                     }
-                    if (tempDic.ContainsKey(DOMAIN_URL))
+                    if (tempDic.ContainsKey(DOMAIN_DATE))
                     {
                         ChangeSingleKey(tempDic, newKey.ToString(), DOMAIN_DATE);
                     }
-                    if (tempDic.ContainsKey(DOMAIN_URL))
+                    if (tempDic.ContainsKey(DOMAIN_EMAIL_ADDRESS))
                     {
                         ChangeSingleKey(tempDic, newKey.ToString(), DOMAIN_EMAIL_ADDRESS);
                     }
-                    if (tempDic.ContainsKey(DOMAIN_URL))
+                    if (tempDic.ContainsKey(DOMAIN_IM))
                     {
                         ChangeSingleKey(tempDic, newKey.ToString(), DOMAIN_IM);
                     }
-                    if (tempDic.ContainsKey(DOMAIN_URL))
+                    if (tempDic.ContainsKey(DOMAIN_PHONE_NUMBER))
                     {
                         ChangeSingleKey(tempDic, newKey.ToString(), DOMAIN_PHONE_NUMBER);
                     }
-                    if (tempDic.ContainsKey(DOMAIN_URL))
+                    if (tempDic.ContainsKey(DOMAIN_RELATED_NAME))
                     {
                         ChangeSingleKey(tempDic, newKey.ToString(), DOMAIN_RELATED_NAME);
                     }
-                    if (tempDic.ContainsKey(DOMAIN_URL))
+                    if (tempDic.ContainsKey(DOMAIN_STREET_ADDRESS))
                     {
                         ChangeSingleKey(tempDic, newKey.ToString(), DOMAIN_STREET_ADDRESS);
                     }

@@ -16,7 +16,6 @@ namespace IPhoneConnector
         private const string EntityKey = "com.apple.syncservices.RecordEntityName";
         private const string EmptyParameter = "___EmptyParameterString___";
         private const string ContactsClass = "com.apple.Contacts";
-        private const string ContactEntity = "com.apple.contacts.Contact";
         /// <summary>The fields by which a record belongs to other records; a record with none of them is a primary record.</summary>
         private static readonly string[][] ReferenceLevels = { new[] { "contact", "calendar" }, new[] { "owner" } };
         private static readonly Regex Placeholder = new Regex(@"^\d+/(.+)/\d+$");
@@ -175,10 +174,13 @@ namespace IPhoneConnector
                     continue;
                 record = record.Where(f => !(f.Value is Dictionary<string, object> && f.Key.StartsWith("com.apple.")))
                     .ToDictionary(f => f.Key, f => f.Value);
-                bool subRecordOfContact = _dataClass == ContactsClass && Entity(record) != ContactEntity;
+                // The contacts manager sends the entries of a contact under counter keys, always as new records.
+                bool subRecordOfContact = _dataClass == ContactsClass && record.ContainsKey("contact");
                 object existing;
-                if (!subRecordOfContact && store.TryGetValue(change.Key, out existing) && Entity(existing) == Entity(record))
+                if (!subRecordOfContact && store.TryGetValue(change.Key, out existing) && (Entity(record) == null || Entity(record) == Entity(existing)))
                 {
+                    if (Entity(record) == null && Entity(existing) != null)
+                        record[EntityKey] = Entity(existing);
                     store[change.Key] = record;
                     continue;
                 }
