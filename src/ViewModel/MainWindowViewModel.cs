@@ -1450,7 +1450,7 @@ namespace PhoneBrowseUI.ViewModel
                         {
                             AbstractProgress transferFile = new FileSystemImporter(this.serialnumber, importfilepath, this.CurrentFilePath, forJailBreakFileSystem);
                             var progress = new ProgressView();
-                            var progressViewModel = new ProgressViewModel(this.serialnumber, transferFile, progress, this, OperatingType.Export, importfilepath);
+                            var progressViewModel = new ProgressViewModel(this.serialnumber, transferFile, progress, this, OperatingType.Import, importfilepath);
                             progress.DataContext = progressViewModel;
                             progress.Owner = MainWindowManager.getInstence().MainWindowObject;
                             progress.ShowDialog();
@@ -1471,7 +1471,7 @@ namespace PhoneBrowseUI.ViewModel
                         {
                             AbstractProgress transferFile = new FileSystemImporter(this.serialnumber, importfilepath, this.CurrentFilePath, forJailBreakFileSystem);
                             var progress = new ProgressView();
-                            var progressViewModel = new ProgressViewModel(this.serialnumber, transferFile, progress, this, OperatingType.Export, importfilepath);
+                            var progressViewModel = new ProgressViewModel(this.serialnumber, transferFile, progress, this, OperatingType.Import, importfilepath);
                             progress.DataContext = progressViewModel;
                             progress.Owner = MainWindowManager.getInstence().MainWindowObject;
                             progress.ShowDialog();
@@ -1500,7 +1500,7 @@ namespace PhoneBrowseUI.ViewModel
                                 {
                                     AbstractProgress transferFile = new FileSystemImporter(this.serialnumber, importfilepath, this.CurrentFilePath, false);
                                     var progress = new ProgressView();
-                                    var progressViewModel = new ProgressViewModel(this.serialnumber, transferFile, progress, this, OperatingType.Export, importfilepath);
+                                    var progressViewModel = new ProgressViewModel(this.serialnumber, transferFile, progress, this, OperatingType.Import, importfilepath);
                                     progress.DataContext = progressViewModel;
                                     progress.Owner = MainWindowManager.getInstence().MainWindowObject;
                                     progress.ShowDialog();
@@ -1529,7 +1529,7 @@ namespace PhoneBrowseUI.ViewModel
                                 {
                                     AbstractProgress transferFile = new FileSystemImporter(this.serialnumber, importfilepath, this.CurrentFilePath, false);
                                     var progress = new ProgressView();
-                                    var progressViewModel = new ProgressViewModel(this.serialnumber, transferFile, progress, this, OperatingType.Export, importfilepath);
+                                    var progressViewModel = new ProgressViewModel(this.serialnumber, transferFile, progress, this, OperatingType.Import, importfilepath);
                                     progress.DataContext = progressViewModel;
                                     progress.Owner = MainWindowManager.getInstence().MainWindowObject;
                                     progress.ShowDialog();
@@ -2247,6 +2247,7 @@ namespace PhoneBrowseUI.ViewModel
             this.AppListVisibility = Visibility.Collapsed;
             this.BackUpFolderListVisibility = Visibility.Collapsed;
             this.CommonFileVisibility = Visibility.Collapsed;
+            this.OtherViewVisibility = Visibility.Collapsed;
             this.SetFunctionBTVisibility(false);
             // Connecting is true on the first summary after a device connects. Panels then
             // collapse with zero duration instead of animating.
@@ -4136,7 +4137,7 @@ namespace PhoneBrowseUI.ViewModel
             // Returns false only when the stored minimum version is newer than this build, or when
             // the config path is empty. A missing config file or a missing key allows use.
             bool flag = true;
-            _configPath = System.IO.Path.Combine(CommonTool.GetRoamingCatalogue(), "ExampleSoftConfig\\ConfigReg.ini");
+            _configPath = System.IO.Path.Combine(CommonTool.GetRoamingCatalogue(), "calriVioConfig\\ConfigReg.ini");
             LogMessager.WriteInfo("ConfigReg.ini Path:" + _configPath);
             if (!string.IsNullOrEmpty(_configPath))
             {

@@ -243,7 +243,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
                     }
                     else
                     {
-                        calendardetail.EndTime = null;
+                        calendardetail.StartTime = null;
                     }
 
                 }
