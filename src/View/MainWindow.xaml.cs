@@ -671,11 +671,12 @@ namespace PhoneBrowseUI.View
         /// <summary>
         /// Reading the news triggers runs on a worker thread so the first paint is not held up. The
         /// popup is created back on the UI thread through the dispatcher, because WPF windows
-        /// belong to the thread that creates them. It only shows on startup when the informer
-        /// reports Adsence.
+        /// belong to the thread that creates them. It only shows on startup when the news file
+        /// was downloaded.
         /// </summary>
         protected override void OnContentRendered(EventArgs e)
         {
+            MainWindowViewModel mainviewmodel = this.DataContext as MainWindowViewModel;
             Thread lunchingThread = new Thread(() =>
             {
                 SingletonInformer _informer = SingletonInformer.CreateInstence();
@@ -687,6 +688,11 @@ namespace PhoneBrowseUI.View
                         _informer.PopNewsWindow(TriggerOccasion.OnStartup, true);
                     }
                 }));
+                // The automatic update check follows the start-up news, once per start.
+                if (mainviewmodel != null)
+                {
+                    mainviewmodel.AutoCheckUpdateInfo();
+                }
 
 
             });

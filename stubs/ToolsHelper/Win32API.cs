@@ -9,11 +9,6 @@ namespace ToolsHelper.Tool
 {
     public static class Win32API
     {
-        private static string LocalPath(string filePath)
-        {
-            return filePath.Replace('\\', Path.DirectorySeparatorChar);
-        }
-
         private static List<string> ReadLines(string filePath)
         {
             return File.Exists(filePath) ? new List<string>(File.ReadAllLines(filePath)) : new List<string>();
@@ -48,7 +43,7 @@ namespace ToolsHelper.Tool
 
         public static int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath)
         {
-            List<string> lines = ReadLines(LocalPath(filePath));
+            List<string> lines = ReadLines(filePath);
             int end;
             int index = Find(lines, section, key, out end);
             string value = index < 0 ? (def ?? "") : lines[index].Substring(lines[index].IndexOf('=') + 1).Trim();
@@ -61,7 +56,7 @@ namespace ToolsHelper.Tool
 
         public static long WritePrivateProfileString(string section, string key, string val, string filePath)
         {
-            string path = LocalPath(filePath);
+            string path = filePath;
             List<string> lines = ReadLines(path);
             int end;
             int index = Find(lines, section, key, out end);

@@ -1,0 +1,74 @@
+// Stand-in for the maker's updater program (calriVioUpdate.exe): not the real program.
+// Serves the named pipe "DownLoadFile": answers "ready" to "ready"; to a request
+// <plist><FilePath>..</FilePath><URI>..</URI></plist> it downloads URI to FilePath and answers
+// Success, Failed, NoNetwork, NetworkNotAllowAccess, ServerRespondError or BadRequest; "quit" ends it.
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Net;
+using System.Net.Http;
+using System.Xml.Linq;
+using NamePipe;
+
+namespace Updater
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            while (true)
+            {
+                using (NamedPipeServerStream pipe = new NamedPipeServerStream("DownLoadFile", PipeDirection.InOut, 1))
+                {
+                    pipe.WaitForConnection();
+                    string message = ClientPipeConnection.ReadMessage(pipe);
+                    if (message == "quit")
+                        return 0;
+                    ClientPipeConnection.WriteMessage(pipe, message == "ready" ? "ready" : Download(message));
+                }
+            }
+        }
+
+        /// <summary>Downloads the request's URI to its FilePath; the status word for the program.</summary>
+        public static string Download(string request)
+        {
+            string filePath;
+            Uri uri;
+            try
+            {
+                XElement root = XDocument.Parse(request).Root;
+                filePath = root.Element("FilePath").Value;
+                uri = new Uri(root.Element("URI").Value);
+            }
+            catch (Exception)
+            {
+                return "BadRequest";
+            }
+            try
+            {
+                using (HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) })
+                using (HttpResponseMessage response = client.GetAsync(uri).GetAwaiter().GetResult())
+                {
+                    if (response.StatusCode == HttpStatusCode.Forbidden || response.StatusCode == HttpStatusCode.Unauthorized
+                        || response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+                        return "NetworkNotAllowAccess";
+                    if ((int)response.StatusCode >= 500)
+                        return "ServerRespondError";
+                    if (!response.IsSuccessStatusCode)
+                        return "BadRequest";
+                    Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                    File.WriteAllBytes(filePath, response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult());
+                    return "Success";
+                }
+            }
+            catch (HttpRequestException)
+            {
+                return "NoNetwork";
+            }
+            catch (Exception)
+            {
+                return "Failed";
+            }
+        }
+    }
+}
