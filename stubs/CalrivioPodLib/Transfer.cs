@@ -193,6 +193,30 @@ namespace CalrivioPodLib.Transfer.MediaTrans
             return Directory.Exists(path) ? Directory.GetFiles(path, "*", SearchOption.AllDirectories).Sum(f => new FileInfo(f).Length) : 0;
         }
 
+        /// <summary>Copies each item (a file or a folder) from source(path) to target(path, name), then completes.</summary>
+        protected void TransferAll(List<string> items, Func<string, string> name, Func<string, string> source,
+            Func<string, string, string> target, Action<string> afterEach)
+        {
+            TotalItem = items.Count;
+            transTotalSize = items.Sum(p => LocalSize(source(p)));
+            foreach (string path in items)
+            {
+                CurrentItem++;
+                OnFileTotalProgressMessageEvent("MSG_COM_Total_Progress", CurrentItem, TotalItem);
+                string itemName = name(path);
+                if (threadBreak)
+                {
+                    ResultList.MediaIgnoreCount++;
+                    ResultList.RecordReult(itemName, ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled", null);
+                    continue;
+                }
+                OnFileProgressMessageEvent("MSG_COM_Copying_File", itemName);
+                TransferItem(source(path), target(path, itemName), itemName);
+                afterEach?.Invoke(itemName);
+            }
+            OnFileProgressCompleteEvent("MSG_COM_Completed", false, null);
+        }
+
         /// <summary>Copies a file or a folder tree, recording one result per top-level item.</summary>
         protected void TransferItem(string source, string target, string name)
         {
@@ -247,23 +271,8 @@ namespace CalrivioPodLib.Transfer.MediaTrans
         protected override void DoProgress()
         {
             FileSystem fs = DeviceFileSystem(_forJailBreak);
-            TotalItem = _exportList.Count;
-            transTotalSize = _exportList.Sum(p => LocalSize(fs.LocalPath(p)));
-            foreach (string path in _exportList)
-            {
-                CurrentItem++;
-                OnFileTotalProgressMessageEvent("MSG_COM_Total_Progress", CurrentItem, TotalItem);
-                string name = path.TrimEnd('/').Split('/').Last();
-                if (threadBreak)
-                {
-                    ResultList.MediaIgnoreCount++;
-                    ResultList.RecordReult(name, ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled", null);
-                    continue;
-                }
-                OnFileProgressMessageEvent("MSG_COM_Copying_File", name);
-                TransferItem(fs.LocalPath(path), Path.Combine(_exportPath, name), name);
-            }
-            OnFileProgressCompleteEvent("MSG_COM_Completed", false, null);
+            TransferAll(_exportList, path => path.TrimEnd('/').Split('/').Last(), fs.LocalPath,
+                (path, name) => Path.Combine(_exportPath, name), null);
         }
     }
 
@@ -292,25 +301,9 @@ namespace CalrivioPodLib.Transfer.MediaTrans
         protected override void DoProgress()
         {
             FileSystem fs = DeviceFileSystem(_forJailBreak);
-            TotalItem = _importList.Count;
-            transTotalSize = _importList.Sum(LocalSize);
-            foreach (string path in _importList)
-            {
-                CurrentItem++;
-                OnFileTotalProgressMessageEvent("MSG_COM_Total_Progress", CurrentItem, TotalItem);
-                string name = Path.GetFileName(path.TrimEnd(Path.DirectorySeparatorChar));
-                if (threadBreak)
-                {
-                    ResultList.MediaIgnoreCount++;
-                    ResultList.RecordReult(name, ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled", null);
-                    continue;
-                }
-                OnFileProgressMessageEvent("MSG_COM_Copying_File", name);
-                string devicePath = _targetPath.TrimEnd('/') + "/" + name;
-                TransferItem(path, fs.LocalPath(devicePath), name);
-                OnSingelProgessCompleteEvent(devicePath);
-            }
-            OnFileProgressCompleteEvent("MSG_COM_Completed", false, null);
+            Func<string, string> devicePath = name => _targetPath.TrimEnd('/') + "/" + name;
+            TransferAll(_importList, path => Path.GetFileName(path.TrimEnd(Path.DirectorySeparatorChar)), path => path,
+                (path, name) => fs.LocalPath(devicePath(name)), name => OnSingelProgessCompleteEvent(devicePath(name)));
         }
     }
 }
