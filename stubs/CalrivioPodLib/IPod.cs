@@ -26,6 +26,7 @@ namespace CalrivioPodLib
             ApplicationManager = new ApplicationManager(this);
             Session = new Session(Serial);
             RefreshDeviceInfo();
+            RefreshMusic();
         }
 
         /// <summary>The folder that plays this device.</summary>
