@@ -156,6 +156,7 @@ namespace PhoneBrowseUI.View
                     url = string.Format(LanguageResManager.GetResourceValue("Product_Like_Url"), AppVersion);
                 }
                 wb.Navigate(new Uri(url));
+                wbo.Show();
 
             }
             catch { }

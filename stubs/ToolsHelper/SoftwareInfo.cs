@@ -28,7 +28,7 @@ namespace ToolsHelper.RegisterInfo
         }
 
         /// <summary>The registration file; none exists, since nothing registers the program.</summary>
-        public static string RegFilePath { get; set; }
+        public static string RegFilePath { get; private set; }
 
         private static Assembly ProgramAssembly
         {
