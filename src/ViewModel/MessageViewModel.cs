@@ -27,14 +27,12 @@ namespace PhoneBrowseUI.ViewModel
         public MessageViewModel(string message, ButtonType buttonType)
         {
             Message = message;
-            ButtonType = buttonType;
             OkVisibility = Visibility.Visible;
             CancelVisibility = buttonType == ButtonType.Ok ? Visibility.Collapsed : Visibility.Visible;
             OkText = buttonType == ButtonType.YesNO ? "Yes" : "OK";
             CancelText = buttonType == ButtonType.YesNO ? "No" : "Cancel";
         }
 
-        public ButtonType ButtonType { get; private set; }
         public string Message { get; private set; }
         public string OkText { get; private set; }
         public string CancelText { get; private set; }

@@ -57,11 +57,6 @@ namespace CalrivioPodLib.IPodDevice.FileSystems
             File.Copy(LocalPath(devicePath), localPath, true);
         }
 
-        public void CopyFileToDevice(string localPath, string devicePath)
-        {
-            File.Copy(localPath, LocalPath(devicePath), true);
-        }
-
         public Stream OpenFile(string path, FileAccess access)
         {
             return new FileStream(LocalPath(path), FileMode.OpenOrCreate, access);

@@ -22,23 +22,16 @@ namespace IPhoneConnector
         public FileType Type { get; set; }
     }
 
+    /// <summary>Connection failures; a device folder always connects, so these are never raised.</summary>
     public static class IPhoneConnectionListener
     {
         public delegate void FailToConnectHandler(string errorMsgKey);
         public delegate void OpenServiceFaildHandler();
 
+#pragma warning disable CS0067
         public static event FailToConnectHandler FailToConnect;
         public static event OpenServiceFaildHandler OpenServiceFaildEvent;
-
-        internal static void RaiseFailToConnect(string errorMsgKey)
-        {
-            FailToConnect?.Invoke(errorMsgKey);
-        }
-
-        internal static void RaiseOpenServiceFaild()
-        {
-            OpenServiceFaildEvent?.Invoke();
-        }
+#pragma warning restore CS0067
     }
 
     public class IPhone

@@ -19,7 +19,6 @@ namespace PhoneBrowseUI.Utilities.NewsManager
         public string LocalNewsPath
         {
             get { return _prompt.LocalNewsPath; }
-            set { _prompt.LocalNewsPath = value; }
         }
 
         public UpdateStatueEnum DownLoadNewsFiles(string serverUrl)
