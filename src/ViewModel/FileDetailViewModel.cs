@@ -12,8 +12,10 @@ namespace PhoneBrowseUI.ViewModel
     /// </summary>
     public class FileDetailViewModel : ViewModelBase
     {
-        public FileDetailViewModel()
+        // A blank row is the "SpecialFile" marker the history pushes when an app or backup opens.
+        public FileDetailViewModel() : this(string.Empty)
         {
+            _fileName = "SpecialFile";
         }
 
         public FileDetailViewModel(string filePath)

@@ -420,7 +420,7 @@ namespace PhoneBrowseUI.ViewModel
         /// <summary>
         /// The property to set the noconnect display area's visibile or not.
         /// </summary>
-        private Visibility _noconnetedVisibility = Visibility.Collapsed;
+        private Visibility _noconnetedVisibility = Visibility.Visible;
         public Visibility NoconnetedVisibility
         {
             get { return _noconnetedVisibility; }
@@ -1051,7 +1051,7 @@ namespace PhoneBrowseUI.ViewModel
             InsertHistory(currentFileModel);
 
             // An unknown ShortcutType leaves the path empty, so the listing is requested for "".
-            var model = new FileDetailViewModel(shortcutpath) { FileType = TypeOfFile.Folder };
+            var model = new FileDetailViewModel(shortcutpath) { FileType = TypeOfFile.Folder, FileSystem = CurrentSystem };
             this.GetChildren(model, CurrentSystem);
             SetHistory(OpenFolderStyle.ShortCut, null);
         }
@@ -1863,6 +1863,7 @@ namespace PhoneBrowseUI.ViewModel
                                 {
                                     FileName = fileinfo.Name,
                                     AppKey = this.currentFileModel.AppKey,
+                                    FileSystem = this.currentFileModel.FileSystem,
                                     FileType = fileinfo.Type == FileType.Directory ? TypeOfFile.Folder : TypeOfFile.File,
                                     Father = this.currentFileModel,
                                     FileSize = fileinfo.Type == FileType.Directory ? "" : CommonTool.GetFileSizeString(fileinfo.Size, 0),
@@ -1912,9 +1913,9 @@ namespace PhoneBrowseUI.ViewModel
                                             {
                                                 // Every history entry at or under the deleted folder
                                                 // is dropped, so navigation cannot lead into a
-                                                // folder that no longer exists. This is a prefix
-                                                // match: deleting "/A" also drops "/AB".
-                                                if (m.FilePath.StartsWith(path))
+                                                // folder that no longer exists; "/AB" stays when
+                                                // "/A" is deleted.
+                                                if (m.FilePath == path || m.FilePath.StartsWith(path + "/"))
                                                 {
                                                     temp.Add(m);
                                                 }
@@ -1937,7 +1938,7 @@ namespace PhoneBrowseUI.ViewModel
 
                                             foreach (FileDetailViewModel m in forwardHistory)
                                             {
-                                                if (m.FilePath.StartsWith(path))
+                                                if (m.FilePath == path || m.FilePath.StartsWith(path + "/"))
                                                 {
                                                     temp.Add(m);
                                                 }
@@ -1957,7 +1958,7 @@ namespace PhoneBrowseUI.ViewModel
 
                                             foreach (FileDetailViewModel m in browseHistory)
                                             {
-                                                if (m.FilePath.StartsWith(path))
+                                                if (m.FilePath == path || m.FilePath.StartsWith(path + "/"))
                                                 {
                                                     temp.Add(m);
                                                 }
@@ -2011,6 +2012,8 @@ namespace PhoneBrowseUI.ViewModel
                             this.FolderListDetail.Add(new FileDetailViewModel(newpath)
                             {
                                 FileName = newname,
+                                AppKey = this.currentFileModel.AppKey,
+                                FileSystem = this.currentFileModel.FileSystem,
                                 Father = this.currentFileModel,
                                 EditDate = CommonTool.GetFileLastEditedTime(fileinfo.LastEdited.ToString(), this.ipod)
                             });

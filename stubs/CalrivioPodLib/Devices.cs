@@ -79,8 +79,7 @@ namespace CalrivioPodLib.CPod
         /// <summary>Creates and registers an IPod for every device folder.</summary>
         public void ConnectedAllIPod(IPodLoadAction action)
         {
-            if (!Directory.Exists(DeviceRoot))
-                return;
+            Directory.CreateDirectory(DeviceRoot);
             foreach (string folder in Directory.GetDirectories(DeviceRoot).OrderBy(f => f))
                 Connect(folder);
         }
@@ -107,8 +106,9 @@ namespace CalrivioPodLib.CPod
         /// <summary>Watches the device root for device folders that appear or go.</summary>
         public void ListenForDeviceChanges(IntPtr hwnd)
         {
-            if (_watcher != null || !Directory.Exists(DeviceRoot))
+            if (_watcher != null)
                 return;
+            Directory.CreateDirectory(DeviceRoot);
             _watcher = new FileSystemWatcher(DeviceRoot) { NotifyFilter = NotifyFilters.DirectoryName };
             _watcher.Created += (s, e) => Connect(e.FullPath);
             _watcher.Deleted += (s, e) => Disconnect(e.FullPath);
