@@ -50,11 +50,9 @@ namespace PhoneBrowseUI.MessageInformation
             // before.
             if (ipod != null)
             {
-                // Only the first character of the version string is parsed. "6.1" gives 6 and uses
-                // the new layout, "5.1" gives 5 and uses the old one. A two-digit major such as
-                // "10.3" gives 1 and takes the old-layout path. A version that does not start with
-                // a digit makes int.Parse throw.
-                string iosVersion = ipod.DeviceInfo.Version.Substring(0, 1);
+                // The major version chooses the layout: "6.1" and "10.3" use the new one, "5.1" the
+                // old one. A version that does not start with a number makes int.Parse throw.
+                string iosVersion = ipod.DeviceInfo.Version.Split('.')[0];
                 int version = int.Parse(iosVersion);
                 if (version >= 6)
                 {

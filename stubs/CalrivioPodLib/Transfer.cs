@@ -439,7 +439,7 @@ namespace CalrivioPodLib.Transfer.Method
 {
     public enum PipeType { BackUp, Restore }
 
-    /// <summary>The device's backup service: copies the device's prepared backup (&lt;device&gt;/Backup/) into the backup folder.</summary>
+    /// <summary>The device's backup service: copies the device's prepared backup (&lt;device&gt;/Backup/) into the backup folder, with an Info.plist naming the device when it holds none.</summary>
     public class DeviceBackUp
     {
         private readonly string _serial;
@@ -466,6 +466,14 @@ namespace CalrivioPodLib.Transfer.Method
                 if (progress != null)
                     progress((i + 1) * 100.0 / files.Length);
             }
+            // A backup service writes the backup's Info.plist, which names the device it belongs to.
+            string infoPlist = Path.Combine(targetFolder, "Info.plist");
+            if (!File.Exists(infoPlist))
+                File.WriteAllText(infoPlist, ToolsHelper.Plist.PListReadWrite.writeXml(new Dictionary<string, object>
+                {
+                    { "Target Identifier", pod.DeviceInfo.SerialNumberForHashing },
+                    { "Device Name", pod.DeviceInfo.DeviceName ?? "" }
+                }));
             return true;
         }
     }

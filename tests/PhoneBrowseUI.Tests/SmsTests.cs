@@ -14,7 +14,7 @@ public class SmsTests
     [Fact]
     public void ReadsIos6ChatsWithMessagesBothWaysAndAnAttachmentFromTheBackup()
     {
-        IPod ipod = TestEnv.Connect(TestEnv.NewDeviceFolder(new Dictionary<string, object> { { "Version", "6.1.3" } }));
+        IPod ipod = TestEnv.Connect(TestEnv.NewDeviceFolder(new Dictionary<string, object> { { "Version", "10.3" } }));
         var backup = new BackupFixture(ipod.DeviceInfo.SerialNumberForHashing);
         backup.Dir("HomeDomain", "").Dir("MediaDomain", "");
         backup.File("MediaDomain", "Library/SMS/Attachments/ab/12/" + Guid + "/photo.jpg", BackupFixture.Text("jpeg"));

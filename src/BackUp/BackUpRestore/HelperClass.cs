@@ -7,11 +7,14 @@ namespace PhoneBrowseUI.BackUp.BackUpRestore
     {
         /// <summary>
         /// The folder of the backup with the given name in the standard backup location
-        /// (&lt;ApplicationData&gt;\Apple Computer\MobileSync\Backup); an empty name gives the location itself.
+        /// (&lt;ApplicationData&gt;\Apple Computer\MobileSync\Backup), which is created when missing; an empty
+        /// name gives the location itself.
         /// </summary>
         public static string CreateInfoPlistOutPutPath(string deviceUUID)
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Apple Computer", "MobileSync", "Backup", deviceUUID);
+            string location = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Apple Computer", "MobileSync", "Backup");
+            Directory.CreateDirectory(location);
+            return Path.Combine(location, deviceUUID);
         }
     }
 }
