@@ -7,6 +7,7 @@ using PhoneBrowseUI.View;
 using PhoneBrowseUI.View.Dialog;
 using PhoneBrowseUI.ViewModel;
 using ToolsHelper.RegisterInfo;
+using ToolsHelper.SysLog;
 using ToolsHelper.Tool;
 
 namespace PhoneBrowseUI.Utilities
@@ -25,11 +26,21 @@ namespace PhoneBrowseUI.Utilities
             return SoftwareInfo.getInstence().ProductName;
         }
 
+        /// <summary>
+        /// Opens the address through the shell; a link the shell cannot open is logged.
+        /// </summary>
         public static void OpenWebPage(string url)
         {
             if (!string.IsNullOrEmpty(url))
             {
-                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+                try
+                {
+                    Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+                }
+                catch (Exception error)
+                {
+                    LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", error.StackTrace, error.Message), LogMessager.LogMessageType.ERROR);
+                }
             }
         }
 

@@ -118,7 +118,7 @@ namespace PhoneBrowseUI.View
             {
                 if (!string.IsNullOrEmpty((URLString)))
                 {
-                    System.Diagnostics.Process.Start(URLString);
+                    CommonTool.OpenWebPage(URLString);
                 }
             }
             catch (Exception)

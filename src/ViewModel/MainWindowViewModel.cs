@@ -4689,7 +4689,7 @@ namespace PhoneBrowseUI.ViewModel
                     if (result)
                     {
                         UrlEntity uenity = new UrlEntity();
-                        Process.Start(uenity.DownFullVersionUrl);
+                        CommonTool.OpenWebPage(uenity.DownFullVersionUrl);
                     }
                 });
             }

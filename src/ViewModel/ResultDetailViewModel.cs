@@ -454,7 +454,7 @@ namespace PhoneBrowseUI.ViewModel
             {
                 if (!string.IsNullOrEmpty(URLString))
                 {
-                    Process.Start(URLString); 
+                    CommonTool.OpenWebPage(URLString);
                 }
             }
             catch (Exception)

@@ -811,12 +811,12 @@ namespace PhoneBrowseUI.ViewModel
                     linkwebhttp = Utilities.LanguageResManager.GetResourceValue("Product_Download_Url");
                 }
                 Uri updateUri;
-                // Only absolute http or https addresses are opened through Process.Start; anything
+                // Only absolute http or https addresses are opened in the browser; anything
                 // else just closes the window.
                 if (Uri.TryCreate(linkwebhttp, UriKind.Absolute, out updateUri)
                     && (updateUri.Scheme == Uri.UriSchemeHttp || updateUri.Scheme == Uri.UriSchemeHttps))
                 {
-                    Process.Start(linkwebhttp);
+                    Utilities.CommonTool.OpenWebPage(linkwebhttp);
                 }
                 // The window closes even when no browser was started; any exception is silently
                 // swallowed.

@@ -34,6 +34,7 @@ public class ContactImportTests
         Assert.Equal("ann@example.org", list[0].EmailList[0].Email);
         Assert.Equal("Town", list[0].StreetAddressList[0].City);
         Assert.Equal("work fax", list[1].PhoneNumberList[0].Type);
+        Assert.Equal("Bob Stone", list[1].FullName);
 
         Dictionary<string, object> dic = helper.BuildTopDic(list);
 

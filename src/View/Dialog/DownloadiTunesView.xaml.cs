@@ -74,11 +74,11 @@ namespace PhoneBrowseUI.View.Dialog
             try
             {
                 string strUrl = LanguageResManager.GetResourceValue("DownLoadiTunes_Url");
-                // An empty or missing resource makes the button do nothing. So does any exception
-                // from Process.Start below, which is swallowed.
+                // An empty or missing resource makes the button do nothing. So does a browser that
+                // cannot be started.
                 if (!string.IsNullOrEmpty(strUrl))
                 {
-                    Process.Start(strUrl);
+                    CommonTool.OpenWebPage(strUrl);
                 }
             }
             catch (Exception)

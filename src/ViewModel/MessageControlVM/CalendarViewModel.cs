@@ -225,9 +225,9 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
                 }
                 if (v.ContainsKey("all day"))
                 {
-                    // Any non-null value, even false or 0, marks the event as all-day; only a null
-                    // value clears it.
-                    calendardetail.Allday = v["all day"] == null ? false : true;
+                    // The value is read: true or 1 marks the event as all-day; false, 0 or null
+                    // leave it timed.
+                    calendardetail.Allday = Convert.ToBoolean(v["all day"]);
                 }
                 if (v.ContainsKey("start date"))
                 {
@@ -620,10 +620,6 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
                                     }
                                 }
                             }
-                            // The loop stops after the first calendar that has an event
-                            // dictionary, so an event stored under a later calendar is never
-                            // refreshed.
-                            break;
                         }
                     }
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Media;
 
 namespace PhoneBrowseUI.ViewModel.MessageControlVM
@@ -87,9 +88,10 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
         }
 
         private string _fullName;
+        /// <summary>The given full name, else the name parts.</summary>
         public string FullName
         {
-            get { return _fullName; }
+            get { return !string.IsNullOrEmpty(_fullName) ? _fullName : string.Join(" ", new[] { _firstName, _middleName, _lastName }.Where(p => !string.IsNullOrEmpty(p))); }
             set
             {
                 _fullName = value;
