@@ -962,7 +962,7 @@ namespace PhoneBrowseUI.ViewModel
             string errorLogPath = "";
             try
             {
-                errorLogPath = GetRoamingCatalogue();
+                errorLogPath = CommonTool.GetRoamingCatalogue();
                 if (!String.IsNullOrEmpty(errorLogPath))
                 {
                     errorLogPath = System.IO.Path.Combine(errorLogPath,"ErrorLog");

@@ -16,17 +16,32 @@ namespace Updater
     {
         public static int Main(string[] args)
         {
+            NamedPipeServerStream pipe = NewPipe();
             while (true)
             {
-                using (NamedPipeServerStream pipe = new NamedPipeServerStream("DownLoadFile", PipeDirection.InOut, 1))
+                pipe.WaitForConnection();
+                // The next instance listens before this one answers, so the program's next
+                // connect, made as soon as it has the answer, is served.
+                NamedPipeServerStream next = NewPipe();
+                using (pipe)
                 {
-                    pipe.WaitForConnection();
                     string message = ClientPipeConnection.ReadMessage(pipe);
                     if (message == "quit")
+                    {
+                        next.Dispose();
                         return 0;
+                    }
                     ClientPipeConnection.WriteMessage(pipe, message == "ready" ? "ready" : Download(message));
+                    // The pipe is closed only after the program has read the answer and closed its end.
+                    pipe.ReadByte();
                 }
+                pipe = next;
             }
+        }
+
+        private static NamedPipeServerStream NewPipe()
+        {
+            return new NamedPipeServerStream("DownLoadFile", PipeDirection.InOut, 2);
         }
 
         /// <summary>Downloads the request's URI to its FilePath; the status word for the program.</summary>
