@@ -4,6 +4,9 @@ using CalrivioPodLib;
 using CalrivioPodLib.CPod;
 using ToolsHelper.Plist;
 
+// The tests share one device root and the device library's singletons, as the program's one UI thread does.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace PhoneBrowseUI.Tests;
 
 /// <summary>
