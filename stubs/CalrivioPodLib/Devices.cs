@@ -79,7 +79,8 @@ namespace CalrivioPodLib.CPod
         /// <summary>Creates and registers an IPod for every device folder.</summary>
         public void ConnectedAllIPod(IPodLoadAction action)
         {
-            Directory.CreateDirectory(DeviceRoot);
+            if (!Directory.Exists(DeviceRoot))
+                return;
             foreach (string folder in Directory.GetDirectories(DeviceRoot).OrderBy(f => f))
                 Connect(folder);
         }
