@@ -1103,7 +1103,9 @@ namespace PhoneBrowseUI.MessageInformation
                 // orgPersionDic must hold DOMAIN_CONTACT, otherwise the indexer throws.
                 Dictionary<string, object> orginContractInfo = (Dictionary<string, object>)orgPersionDic[DOMAIN_CONTACT];
                 Dictionary<string, object> newContractInfo = (Dictionary<string, object>)singlePersionDic[DOMAIN_CONTACT];
-                if (orginContractInfo != null)
+                // With no old record the new fields alone are sent; otherwise (else branch) the new
+                // fields are merged into the old record, so fields the edit does not give are kept.
+                if (orginContractInfo == null)
                 {
                     if (newContractInfo != null)
                     {

@@ -393,6 +393,7 @@ namespace PhoneBrowseUI.View
                 }
             }
 
+            HistoryContext.Items.Refresh();
             this.HistoryContext.IsOpen = true;
             HistoryContext.PlacementTarget = HIstory;
             HistoryContext.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;

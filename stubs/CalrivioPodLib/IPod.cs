@@ -60,8 +60,8 @@ namespace CalrivioPodLib
                         property.SetValue(info, ConvertTo(value, property.PropertyType));
                 }
             }
-            if (string.IsNullOrEmpty(info.SerialNumberForHashing))
-                info.SerialNumberForHashing = Serial;
+            // The program keys a device by its hashing serial number, which is the folder's name.
+            info.SerialNumberForHashing = Serial;
             if (string.IsNullOrEmpty(info.SerialNumber))
                 info.SerialNumber = Serial;
             DeviceInfo = info;

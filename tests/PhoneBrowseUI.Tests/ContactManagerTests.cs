@@ -20,7 +20,7 @@ public class ContactManagerTests
         string folder = TestEnv.NewDeviceFolder();
         TestEnv.WritePlist(Path.Combine(folder, "MobileSync", "com.apple.Contacts.plist"), new D
         {
-            { "1", new D { { "first name", "Ann" }, { "last name", "Lee" }, { Entity, Contact } } },
+            { "1", new D { { "first name", "Ann" }, { "last name", "Lee" }, { "job title", "Rear Admiral" }, { Entity, Contact } } },
             { "2", new D { { "first name", "Bob" }, { Entity, Contact } } },
             { "3/1/0", new D { { "value", "555 0100" }, { "type", "mobile" }, { "contact", TestEnv.L("1") }, { Entity, Phone } } },
             { "4/1/0", new D { { "value", "ann@example.org" }, { "type", "work" }, { "contact", TestEnv.L("1") }, { Entity, Email } } },
@@ -129,6 +129,7 @@ public class ContactManagerTests
         D all = Query(manager);
         D anna = (D)all["1"];
         Assert.Equal("Anna", Fields(anna)["first name"]);
+        Assert.Equal("Rear Admiral", Fields(anna)["job title"]);
         Assert.Equal(new[] { "555 0111" }, Values(anna, Phone));
         Assert.Empty(Values(anna, Email));
         Assert.Equal(new[] { "555 0200" }, Values((D)all["2"], Phone));
