@@ -128,8 +128,8 @@ namespace PhoneBrowseUI.AttachBehavior.ListItem
                         {
                             if (!fileInfo.IsChecked)
                             {
-                                fileInfo.IsChecked = true;
-                                listView.SelectedItems.Add(fileInfo);
+                                fileInfo.IsChecked = false;
+                                listView.SelectedItems.Remove(fileInfo);
                             }
                             else
                             {
@@ -189,7 +189,11 @@ namespace PhoneBrowseUI.AttachBehavior.ListItem
             if ((Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control)
             {
                 keyDownCtrlA = "ctrl";
-            }                       
+            }
+            else
+            {
+                keyDownCtrlA = "";
+            }
         }// method over.
 
         /// <summary>
