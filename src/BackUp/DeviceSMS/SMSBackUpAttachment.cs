@@ -34,13 +34,14 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
         /// <param name="deviceUUID"></param>
         /// <returns></returns>
         private Dictionary<string, List<ManifestDataModel>> MDInfoDic;
+        private string MDInfoUUID;
         /// <summary>
-        /// Loads the manifest only when nothing is cached. A null or empty cache means "not
-        /// loaded", so a failed read is tried again on the next call.
+        /// Loads the manifest when nothing is cached or the cache holds another device's manifest.
+        /// A null or empty cache means "not loaded", so a failed read is tried again on the next call.
         /// </summary>
         public void MatchAttachmentManifestDB(IPod ipod, string deviceUUID, List<AttachmentModel> AttachmentList)
         {
-            if (MDInfoDic == null || MDInfoDic.Count == 0)
+            if (IsCacheStale(deviceUUID))
             {
                 MDInfoDic = ReadManifestDB(ipod, deviceUUID);
             }
@@ -55,7 +56,7 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
         /// <param name="AttachmentItem">单个文件</param>
         public void MatchAttachmentManifestDB(IPod ipod, string deviceUUID, AttachmentModel AttachmentItem)
         {
-            if (MDInfoDic == null || MDInfoDic.Count == 0)
+            if (IsCacheStale(deviceUUID))
             {
                 MDInfoDic = ReadManifestDB(ipod, deviceUUID);
             }
@@ -108,6 +109,7 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
             // Overwrites the cache with the caller's dictionary. Later calls that do not force a
             // refresh reuse it instead of reading the device.
             MDInfoDic = mdifestDic;
+            MDInfoUUID = null;
             List<ManifestDataModel> MediaDomainList = GetMediaDomainContent(MDInfoDic);
             MatchAndReadFileContent(MediaDomainList, AttachmentList);
         }
@@ -119,6 +121,7 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
         public void MatchAttachmentManifestDB(Dictionary<string, List<ManifestDataModel>> mdifestDic, AttachmentModel AttachmentItem)
         {
             MDInfoDic = mdifestDic;
+            MDInfoUUID = null;
             List<ManifestDataModel> MediaDomainList = GetMediaDomainContent(MDInfoDic);
             List<AttachmentModel> AttachmentList = new List<AttachmentModel>();
             AttachmentList.Add(AttachmentItem);
@@ -195,14 +198,14 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
         private void RefreshDataBase(IPod ipod, string deviceUUID, bool IsRefreshDB)
         {
             // True forces a re-read even when a cache exists. False behaves like the plain
-            // overloads and loads only when the cache is null or empty.
+            // overloads and loads only when the cache is null, empty or from another device.
             if (IsRefreshDB)
             {
                 MDInfoDic = ReadManifestDB(ipod, deviceUUID);
             }
             else
             {
-                if (MDInfoDic == null || MDInfoDic.Count == 0)
+                if (IsCacheStale(deviceUUID))
                 {
                     MDInfoDic = ReadManifestDB(ipod, deviceUUID);
                 }
@@ -245,6 +248,7 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
                 {
                     ManifestDataManage manager = new ManifestDataManage(ipod, deviceUUID);
                     MDInfoDic = manager.ReadManifestDataBase();
+                    MDInfoUUID = deviceUUID;
                 }
                 catch (Exception)
                 {
@@ -253,6 +257,9 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
             return MDInfoDic;
         }
 
-        
+        private bool IsCacheStale(string deviceUUID)
+        {
+            return MDInfoDic == null || MDInfoDic.Count == 0 || (MDInfoUUID != null && MDInfoUUID != deviceUUID);
+        }
     }
 }
