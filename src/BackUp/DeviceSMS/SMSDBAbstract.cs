@@ -106,8 +106,8 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
         }
 
         /// <summary>
-        /// Returns null, not an empty string, for a null or empty array. Each byte is written in
-        /// lowercase hexadecimal with no padding.
+        /// Returns null, not an empty string, for a null or empty array. Each byte is written as
+        /// two lowercase hexadecimal digits.
         /// </summary>
         public String bytesToHexString(byte[] src)
         {
@@ -119,10 +119,11 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
             for (int i = 0; i < src.Length; i++)
             {
                 String hv = Convert.ToString(src[i], 16);
-                if (hv != "0")
+                if (hv.Length < 2)
                 {
-                    stringBuilder.Append(hv);
+                    stringBuilder.Append('0');
                 }
+                stringBuilder.Append(hv);
             }
             return stringBuilder.ToString();
         }
