@@ -777,7 +777,8 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
                             {
                                 RemoveAttachment.Clear();
                                 Sign = false;
-                                sqliteTransaction.Rollback();
+                                if (sqliteTransaction.Connection != null)
+                                    sqliteTransaction.Rollback();
                                 break;
                             }
                         }
