@@ -110,9 +110,9 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
         private void QueryChatTable(List<SMSChatModel> SMSMessageList)
         {
             StringBuilder SqlString = new StringBuilder();
-            // Chat and handle rows are paired by equal ROWID. A chat with no handle of the same
-            // ROWID is not listed.
-            SqlString.Append("select a.ROWID,a.guid,b.id,b.service,a.chat_identifier from chat as a,handle as b where a.ROWID=b.ROWID");
+            // Each chat is paired with its lowest linked handle in chat_handle_join. A chat with no
+            // linked handle is listed with empty handle fields.
+            SqlString.Append("select a.ROWID,a.guid,b.id,b.service,a.chat_identifier from chat as a left join handle as b on b.ROWID=(select min(c.handle_id) from chat_handle_join as c where c.chat_id=a.ROWID)");
             using (SQLiteCommand cmd=new SQLiteCommand(SqlString.ToString(),this.SMSConnection))
             {
                 using(SQLiteDataReader SqlReader=cmd.ExecuteReader())
@@ -435,7 +435,10 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
                             {
                                 RemoveAttachment.Clear();
                                 flag = false;
-                                transaction.Rollback();
+                                if (transaction.Connection != null)
+                                {
+                                    transaction.Rollback();
+                                }
                                 break;
                             }
                         }
@@ -530,6 +533,11 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
                     flag = false;
                     transaction.Rollback();
                     break;
+                }
+                using (SQLiteCommand cmdMsg = new SQLiteCommand("DELETE FROM message WHERE ROWID=@rowid", this.SMSConnection))
+                {
+                    cmdMsg.Parameters.AddWithValue("@rowid", MsgItem.RowId);
+                    cmdMsg.ExecuteNonQuery();
                 }
 
             }
@@ -640,11 +648,11 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
             }
             int ResulteRow = 0;
             StringBuilder SqlString = new StringBuilder();
-            // Rows are matched by handle_id alone, so every chat_handle_join row using these
-            // handles is removed, including rows that link them to other chats.
+            // Rows are matched by handle_id and only removed when their chat no longer exists, so
+            // rows that link these handles to other chats are kept.
             SqlString.Append("delete from chat_handle_join where handle_id in (");
             SqlString.Append(SelectIO);
-            SqlString.Append(")");
+            SqlString.Append(") and chat_id not in (select ROWID from chat)");
             using (SQLiteCommand cmdhandlejoin = new SQLiteCommand(SqlString.ToString(), this.SMSConnection))
             {
                 ResulteRow = cmdhandlejoin.ExecuteNonQuery();
