@@ -11,7 +11,7 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
     {
 
         /// <summary>
-        /// 判断设备是否为iOS 6版本，iOS 6版本使用新的短信数据结构
+        /// 判断设备是否为iOS 6及以上版本，iOS 6及以上版本使用新的短信数据结构
         /// </summary>
         public static Boolean IsHighIOSVersion(IPod ipod)
         {
@@ -21,8 +21,8 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
                 throw new Exception("Ipod Is Null!");
             }
             String ver= ipod.DeviceInfo.Version;
-            char version = ver[0];
-            if (version.ToString().Contains("6"))
+            int major;
+            if (int.TryParse(ver.Split('.')[0], out major) && major >= 6)
             {
                 result = true;
             }
