@@ -508,9 +508,8 @@ namespace PhoneBrowseUI.BackUp.ManifestMBDB
 
 		public void UpdateFileHashData(string HashValue)
 		{
-			// The manifest is reloaded only when the list is null; an empty list is kept, unlike
-			// the lookup methods, which also reload on empty.
-			if (this.MbFileList == null)
+			// The manifest is reloaded when the list is null or empty, like the lookup methods.
+			if (this.MbFileList == null || this.MbFileList.Count == 0)
 			{
 				this.MbFileList = mbdbdump.mbdb.ReadMBDB(this.BackUpFolder);
 			}
@@ -532,7 +531,7 @@ namespace PhoneBrowseUI.BackUp.ManifestMBDB
 
 		private void CommonFileHashData(string HashValue, string filename, string DomainName)
 		{
-			if (this.MbFileList == null)
+			if (this.MbFileList == null || this.MbFileList.Count == 0)
 			{
 				this.MbFileList = mbdbdump.mbdb.ReadMBDB(this.BackUpFolder);
 			}
@@ -613,7 +612,7 @@ namespace PhoneBrowseUI.BackUp.ManifestMBDB
 					result = false;
 				}
 			}
-			if (this.MbFileList == null)
+			if (this.MbFileList == null || this.MbFileList.Count == 0)
 			{
 				this.MbFileList = mbdbdump.mbdb.ReadMBDB(this.BackUpFolder);
 				if (this.MbFileList == null)
