@@ -90,8 +90,8 @@ namespace PhoneBrowseUI.Controls
         /// </summary>
         private static void ImageSourceChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            // ToString would fail here if the property were set to null.
-            if (!string.IsNullOrEmpty(e.NewValue.ToString()))
+            // A null path is treated like an empty one.
+            if (!string.IsNullOrEmpty(e.NewValue as string))
             {
                 Application.GetResourceStream(new Uri("pack://application:,,," + (string)e.NewValue));
             }
