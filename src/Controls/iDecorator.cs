@@ -199,7 +199,7 @@ namespace PhoneBrowseUI.Controls
             size = new Size();
             if (base.Child != null)
             {
-                base.Child.Measure(constraint);
+                base.Child.Measure(new Size(System.Math.Max(0.0, constraint.Width - this.padding.Left - this.padding.Right), System.Math.Max(0.0, constraint.Height - this.padding.Top - this.padding.Bottom)));
                 size.Width = base.Child.DesiredSize.Width + this.padding.Left + this.padding.Right;
                 size.Height = base.Child.DesiredSize.Height + this.padding.Top + this.padding.Bottom;
                 // Bubbles are at least 35 high. Extra height is split evenly into top and bottom
