@@ -65,6 +65,9 @@ namespace PhoneBrowseUI.Converts.IconConverter
                                                 uint cbFileInfo,
                                                 uint flags);
 
+        [DllImport("user32")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         /// <summary>
         /// Returns an icon for a given file - indicated by the path parameter.
         /// </summary>
@@ -112,6 +115,10 @@ namespace PhoneBrowseUI.Converts.IconConverter
                     // Conversion errors yield null, so the caller shows no image instead of
                     // failing.
                     iSource = null;
+                }
+                finally
+                {
+                    DestroyIcon(fi.hIcon);
                 }
                
             }
