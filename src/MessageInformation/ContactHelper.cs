@@ -1256,17 +1256,21 @@ namespace PhoneBrowseUI.MessageInformation
              // this reset only matters as a starting state.
              numberIndex = 0;
              Dictionary<string, object> subdic = new Dictionary<string, object>();
+             singlePerIndex++;
              AddAllInfro(subdic, model);
              // A contact that yields no fields at all is skipped and does not consume a key.
              if (subdic.Count() > 0)
              {
                  // The counter is incremented before it becomes the key, so keys never repeat
                  // within one instance. The child records built by AddAllInfro above were created
-                 // before this increment.
-                 singlePerIndex++;
-                 // Dictionary.Add would throw on a duplicate key. The increment just above keeps
-                 // keys unique for this instance.
+                 // after this increment.
+                 // Dictionary.Add would throw on a duplicate key. The increment before AddAllInfro
+                 // keeps keys unique for this instance.
                  topdic.Add(singlePerIndex.ToString(), subdic);
+             }
+             else
+             {
+                 singlePerIndex--;
              }
 
 

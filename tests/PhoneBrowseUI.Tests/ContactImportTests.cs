@@ -50,6 +50,7 @@ public class ContactImportTests
         var phone = (Dictionary<string, object>)Assert.Single(phones).Value;
         Assert.Equal("+1 555 0100", phone["value"]);
         Assert.Equal("mobile", phone["type"]);
+        Assert.Equal(dic.Keys.First(), Assert.Single((List<object>)phone["contact"]).ToString());
     }
 
     [Fact]
