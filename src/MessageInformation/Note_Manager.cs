@@ -200,6 +200,14 @@ namespace PhoneBrowseUI.MessageInformation
             do
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
+                Dictionary<string, object> moreNotesOut = GetDictionaryFromReply(replyMessage);
+                if (moreNotesOut != null)
+                {
+                    foreach (KeyValuePair<string, object> kv in moreNotesOut)
+                    {
+                        AllNotesDic[kv.Key] = kv.Value;
+                    }
+                }
             } while (((replyMessage != null) && (replyMessage[0].ToString().Trim() != "SDMessageDeviceReadyToReceiveChanges")));
 
 
@@ -276,12 +284,15 @@ namespace PhoneBrowseUI.MessageInformation
             // 循环发送直到 收到 SDMessageDeviceReadyToReceiveChanges
 
             bool finded = false;
-            // The acknowledge message is resent until some reply holds a boolean false. A null
-            // reply, or a reply with no boolean, simply sends again, so there is no exit other
-            // than that false value.
+            // The acknowledge message is resent until some reply holds a boolean false. A reply
+            // with no boolean simply sends again, while a null reply ends the loop.
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
+                if (replyMessage == null)
+                {
+                    break;
+                }
 
                 if (replyMessage != null)
                 {
@@ -385,11 +396,14 @@ namespace PhoneBrowseUI.MessageInformation
             // 循环发送直到 收到 SDMessageDeviceReadyToReceiveChanges
 
             bool finded = false;
-            // This loop follows the same rule as the single-note insert: only a boolean false in a
-            // reply ends the resending.
+            // This loop resends until a reply holds a boolean false; a null reply ends it early.
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
+                if (replyMessage == null)
+                {
+                    break;
+                }
 
                 if (replyMessage != null)
                 {
@@ -493,10 +507,15 @@ namespace PhoneBrowseUI.MessageInformation
             // 循环发送直到 收到 SDMessageDeviceReadyToReceiveChanges
 
             bool finded = false;
-            // This loop follows the same rule: only a boolean false in a reply ends the resending.
+            // This loop follows the same rule: a boolean false in a reply, or a null reply, ends
+            // the resending.
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
+                if (replyMessage == null)
+                {
+                    break;
+                }
 
                 if (replyMessage != null)
                 {
@@ -599,10 +618,14 @@ namespace PhoneBrowseUI.MessageInformation
 
             bool finded = false;
             // Changes cannot be pushed until this loop sees a boolean false in a reply. A null
-            // reply repeats the send.
+            // reply ends the loop early.
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
+                if (replyMessage == null)
+                {
+                    break;
+                }
                 if (replyMessage != null)
                 {
                     foreach (object msg in replyMessage)
@@ -732,11 +755,14 @@ namespace PhoneBrowseUI.MessageInformation
             // 循环发送直到 收到 SDMessageDeviceReadyToReceiveChanges
 
             bool finded = false;
-            // This loop follows the same rule as the other ModifyNotes overload: only a boolean
-            // false in a reply ends it.
+            // This loop ends when a reply holds a boolean false, or at a null reply.
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
+                if (replyMessage == null)
+                {
+                    break;
+                }
                 if (replyMessage != null)
                 {
                     foreach (object msg in replyMessage)
@@ -864,11 +890,15 @@ namespace PhoneBrowseUI.MessageInformation
             strPlist = ToolsHelper.Plist.PListReadWrite.writeXml(sendMsg);
             //获取同步是否已经同步完成，若同步完成则取到SdMessageDeviceReadyToReceiveChanges字段
             bool finded = false;
-            // The delete records are sent only after this loop sees a boolean false. Unlike insert
-            // and modify, no ping or second change request follows.
+            // The delete records are sent once this loop sees a boolean false or a null reply.
+            // Unlike insert and modify, no ping or second change request follows.
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
+                if (replyMessage == null)
+                {
+                    break;
+                }
                 if (replyMessage != null)
                 {
                     foreach (object msg in replyMessage)
