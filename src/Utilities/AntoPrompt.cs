@@ -251,11 +251,11 @@ namespace PhoneBrowseUI.Utilities
                 {
                     SoftInfomation.Version = (from node in XmlNode.Descendants("newsinfo")
                             select (string)node.Attribute("version")).FirstOrDefault();
-                    // Same pattern: the match on software name only gates the result, and later
-                    // target and trigger lookups still run over the whole document.
+                    // The matched software element is copied into its own document, so later
+                    // target and trigger lookups stay within that entry.
                     XDocument softwareNode = (from customer in XmlNode.Descendants("software")
                                                  where (string)customer.Attribute("name") == QueryXmlNodeName
-                                                 select customer.Document).FirstOrDefault();
+                                                 select new XDocument(customer)).FirstOrDefault();
                     if (softwareNode == null) return null;
                     SoftInfomation.TargetName = (from node in softwareNode.Descendants("target")
                                         select (string)node.Attribute("name")).FirstOrDefault();
