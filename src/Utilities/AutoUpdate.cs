@@ -187,7 +187,10 @@ namespace PhoneBrowseUI.Utilities
                             connection.Dispose();
                             ToolsHelper.SysLog.LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", ex.StackTrace, ex.Message), ToolsHelper.SysLog.LogMessager.LogMessageType.Error);
                             //读写的时候出现异常情况的处理
-                            downloadProcess.Kill();
+                            if (!downloadProcess.HasExited)
+                            {
+                                downloadProcess.Kill();
+                            }
                         }
 
                         switch (status)
@@ -223,7 +226,10 @@ namespace PhoneBrowseUI.Utilities
                     else
                     {
                         //calriVioUpdate.exe启动后未再运行的处理
-                        downloadProcess.Kill();
+                        if (!downloadProcess.HasExited)
+                        {
+                            downloadProcess.Kill();
+                        }
                         response = UpdateStatueEnum.Failed;
                     }
                 }                
