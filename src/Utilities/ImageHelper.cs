@@ -40,10 +40,8 @@ namespace PhoneBrowseUI.Utilities
                         // overwrites the same bytes with themselves.
                         ms.Write(IconByte, 0, IconByte.Length);
                         img = System.Drawing.Image.FromStream(ms, true);
-                    }
-                    {
-                        // Copying into a new Bitmap detaches the pixels from the stream, which the
-                        // using block has already disposed.
+                        // Copying into a new Bitmap detaches the pixels from the stream before the
+                        // using block disposes it.
                         Bitmap bitmap = new Bitmap(img);
                         // Raw icons are shown at their own size; anything else is scaled to 42x42.
                         if (!IconImage)
@@ -77,7 +75,7 @@ namespace PhoneBrowseUI.Utilities
             {
                 // Reads the whole file into memory; a missing or locked file yields null rather
                 // than an exception.
-                System.IO.FileStream fs = new System.IO.FileStream(imagepath, System.IO.FileMode.Open);
+                System.IO.FileStream fs = new System.IO.FileStream(imagepath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 bytes = new byte[fs.Length];
                 fs.Read(bytes, 0, bytes.Length);
                 fs.Close();
@@ -105,9 +103,7 @@ namespace PhoneBrowseUI.Utilities
                     {
                         ms.Write(IconByte, 0, IconByte.Length);
                         img = System.Drawing.Image.FromStream(ms, true);                      
-                    }
 
-                    {
                         Bitmap bitmap = new Bitmap(img);
                         bitmap = ImageHelper.KiResizeImage(bitmap, 68, 68, 0);
                         bitmapSource = TransForm(bitmap);
