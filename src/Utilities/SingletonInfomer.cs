@@ -133,7 +133,7 @@ namespace PhoneBrowseUI.Utilities
             SoftwareInfo softInfo = SoftwareInfo.getInstence();
             string soft_appName = softInfo.ProgramBaseInfo.AppName.ToString();//获取软件名称 
 
-            StringBuilder value = new StringBuilder();
+            StringBuilder value = new StringBuilder(300);
 
             // 检查配置文件是否存在
             // 使用程序镜像库的默认文件夹放置配置文件。
