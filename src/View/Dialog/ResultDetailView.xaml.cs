@@ -96,7 +96,7 @@ namespace PhoneBrowseUI.View.Dialog
             // 18. For example, 300 + 30 + 40 + 18 = 388.
             this.Height = e.NewSize.Height + lblTitle.ActualHeight + BottomBorder.ActualHeight + 18;
            
-            double top = System.Windows.Forms.SystemInformation.WorkingArea.Height;
+            double top = SystemParameters.WorkArea.Height;
 
             MainWindow main = MainWindowManager.getInstence().MainWindowObject;
 
