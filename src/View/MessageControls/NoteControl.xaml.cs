@@ -347,6 +347,7 @@ namespace PhoneBrowseUI.View.MessageControls
         {
             if (!string.IsNullOrEmpty(str))
             {
+                str = str.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                 str = str.Replace("\r\n", "</div><div>");
                 if (str.Contains("</div><div>"))
                 {
