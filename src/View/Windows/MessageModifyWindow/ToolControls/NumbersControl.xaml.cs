@@ -481,6 +481,10 @@ namespace PhoneBrowseUI.View.Windows.MessageModifyWindow.ToolControls
                 if (item == null)  
                     item = labelBorder.ContextMenu.Items[0] as MenuItem;  
                 typeBlock.Text = item.Header.ToString();
+                if (Convert.ToString(item.Tag) == "False")
+                    isDefineLabel = false;
+                else if (Convert.ToString(item.Tag) == "True")
+                    isDefineLabel = true;
                 labelBorder.Visibility = Visibility.Visible;
                 defineLabelBox.Visibility = Visibility.Hidden;
             }
