@@ -66,7 +66,7 @@ namespace PhoneBrowseUI.View
         private void CloseBtn_Click(object sender, RoutedEventArgs e)
         {
             
-            wb.Dispose();
+            if (wb != null) wb.Dispose();
             Process p = Process.GetCurrentProcess();
             try
             {
