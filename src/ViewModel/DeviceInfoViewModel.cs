@@ -669,8 +669,14 @@ namespace PhoneBrowseUI.ViewModel
             // the UI thread.
             Thread thread = new Thread(() =>
             {
-                ipod.RefreshDeviceInfo();
-                ipod.RefreshMusic();
+                try
+                {
+                    ipod.RefreshDeviceInfo();
+                    ipod.RefreshMusic();
+                }
+                catch (Exception)
+                {
+                }
                 // EndSync comes after both refresh calls, so the session is closed only once the
                 // reads are done.
                 ipod.EndSync();
