@@ -605,7 +605,7 @@ namespace PhoneBrowseUI.ViewModel
         }
         public ICommand OpenFolderCommand
         {
-            get { return new RelayCommand(param => this.NewFolderMethod()); }
+            get { return new RelayCommand(param => this.OpenSelectedFolderMethod()); }
             set
             {
                 _openFolderCommand = value;
@@ -1725,6 +1725,15 @@ namespace PhoneBrowseUI.ViewModel
                         }
                     }
                 }
+            }
+        }
+
+        private void OpenSelectedFolderMethod()
+        {
+            FileDetailViewModel model = this.listViewer.SelectedItem as FileDetailViewModel;
+            if (model != null)
+            {
+                this.OpenFolder(model, model.FileSystem);
             }
         }
 
@@ -4027,9 +4036,9 @@ namespace PhoneBrowseUI.ViewModel
             // Images are copied into the session temp folder under their own name and opened from
             // there. A file with the same name is overwritten.
             string localpath = System.IO.Path.Combine(ipod.Session.TempFilesPath, imageFile.FileName);
-            // SystemApp files are read through the normal file system here, unlike the other
+            // SystemApp files are read through the jailbreak file system, like the other
             // system app operations.
-            if (systemtype == SystemType.FileSystem || systemtype == SystemType.SystemApp)
+            if (systemtype == SystemType.FileSystem)
             {
                 ipod.FileSystem.CopyFileFromDevice(imageFile.FilePath, localpath);
             }
