@@ -137,12 +137,17 @@ namespace PhoneBrowseUI.ViewModel
                 foreach (var item in _pathlist)
                 {
                     // Paths that are not existing directories are skipped silently.
-                    // Directory.Delete with recursive set to true removes all contents, and any IO
-                    // exception is unhandled on this thread.
+                    // Directory.Delete with recursive set to true removes all contents. A folder that
+                    // cannot be deleted is skipped and the rest of the list continues.
                     if (Directory.Exists(item))
                     {
-                        Directory.Delete(item,true);
-                        _mainWindow.RefreshAfterDeleteBackupFolder(item);
+                        try
+                        {
+                            Directory.Delete(item,true);
+                            _mainWindow.RefreshAfterDeleteBackupFolder(item);
+                        }
+                        catch (IOException) { }
+                        catch (UnauthorizedAccessException) { }
                     }
                 }
                 // The DispatcherTimer was created on the constructing thread, but Tick is attached
