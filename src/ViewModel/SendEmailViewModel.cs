@@ -285,7 +285,16 @@ namespace PhoneBrowseUI.ViewModel
                             // SendMail is a native cdecl export taking the recipient, subject,
                             // body text and attachment path; a false return triggers the
                             // mail-client fallback.
-                            if (!SendMail("logfile@mail.example", subject, bodyContent, pathzip))
+                            bool sent = false;
+                            try
+                            {
+                                sent = SendMail("logfile@mail.example", subject, bodyContent, pathzip);
+                            }
+                            catch (Exception mailEx)
+                            {
+                                LogMessager.Write(string.Format("StackTrace:{0}---Message:{1}", mailEx.StackTrace, mailEx.Message), LogMessager.LogMessageType.Error);
+                            }
+                            if (!sent)
                             {
                                 bodyContent = string.Format(LanguageResManager.GetResourceValue("SupportWindow_SendEmail_Fail_body"), "\r\n");
                                 // The resource value is expected to end where a subject can be
