@@ -374,10 +374,11 @@ namespace PhoneBrowseUI.ViewModel
                       Thread.Sleep(1000);
                       App.Current.Dispatcher.Invoke(new Action(() =>
                           {
+                              // The automatic path assigns TxtTips from its own window, so the
+                              // manual path takes it from the window it was given.
+                              TxtTips = updateFrm.txtTips;
                               if (UpgradeDetailViewList != null && UpgradeDetailViewList.Count > 0)
                               {
-                                  // TxtTips is only assigned in the automatic path, so this line
-                                  // relies on that path having run first.
                                   TxtTips.Height = 0;  //If XML file has content,hide initial tips.
                               }
                               ExpansionAnimation();
@@ -524,9 +525,11 @@ namespace PhoneBrowseUI.ViewModel
             {
                 if (updateItem != null)  //XML file has content
                 {
-                    // A mandatory release skips the skip-version check, and the user can only
-                    // choose "Update Now" at full size.
-                    if (updateItem.MustUpdate)
+                    // A mandatory release other than the installed one skips the skip-version
+                    // check, and the user can only choose "Update Now" at full size.
+                    Version installedVersion;
+                    if (updateItem.MustUpdate && !(Version.TryParse(Currversion, out installedVersion)
+                        && installedVersion == updateItem.AppVersion))
                     {
                         linkwebhttp = updateItem.UpdateURI;
                         CheckMustUpdate(updateItem);
@@ -576,7 +579,7 @@ namespace PhoneBrowseUI.ViewModel
                     Version CurrentVersion = new Version(Currversion);
 
                     // Same version means already current: all buttons are hidden and no detail
-                    // entry is added, yet true is still returned, so the automatic path opens the
+                    // entry is added, and false is returned, so the automatic path opens no
                     // dialog.
                     if (CurrentVersion == updateItem.AppVersion)
                     {
@@ -598,7 +601,7 @@ namespace PhoneBrowseUI.ViewModel
                         }));
                     }
 
-                    hasNewSoftWare = true;
+                    hasNewSoftWare = CurrentVersion != updateItem.AppVersion;
                 }
                 else    //XML file is empty
                 {
