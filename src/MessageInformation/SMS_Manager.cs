@@ -258,9 +258,9 @@ namespace PhoneBrowseUI.MessageInformation
             if (File.Exists(datebasePath) && ConnDatabase())
             {
                 StringBuilder sb = new StringBuilder();
-                // Chat and handle rows are paired by equal ROWID, not through a join table. A chat
-                // whose ROWID has no handle row with the same number is left out.
-                sb.Append("select a.ROWID,a.guid,b.id,b.service,a.chat_identifier from chat as a,handle as b where a.ROWID=b.ROWID");//iOS6.0 查询Chat
+                // Each chat is paired with its lowest linked handle in chat_handle_join. A chat with
+                // no linked handle is listed with empty handle fields.
+                sb.Append("select a.ROWID,a.guid,b.id,b.service,a.chat_identifier from chat as a left join handle as b on b.ROWID=(select min(c.handle_id) from chat_handle_join as c where c.chat_id=a.ROWID)");//iOS6.0 查询Chat
                 using (SQLiteCommand dbCom = new SQLiteCommand(sb.ToString(), connection))
                 {
                     using (SQLiteDataReader reader = dbCom.ExecuteReader())

@@ -23,6 +23,7 @@ public class SmsTests
             "CREATE TABLE handle(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, id TEXT, service TEXT)",
             "CREATE TABLE message(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, text TEXT, handle_id INTEGER NOT NULL DEFAULT 0, subject TEXT, date INTEGER NOT NULL DEFAULT 0, date_read INTEGER NOT NULL DEFAULT 0, is_delivered INTEGER NOT NULL DEFAULT 0, is_finished INTEGER NOT NULL DEFAULT 0, cache_has_attachments INTEGER NOT NULL DEFAULT 0, is_read INTEGER NOT NULL DEFAULT 0, is_sent INTEGER NOT NULL DEFAULT 0)",
             "CREATE TABLE chat_message_join(chat_id INTEGER, message_id INTEGER)",
+            "CREATE TABLE chat_handle_join(chat_id INTEGER, handle_id INTEGER)",
             "CREATE TABLE attachment(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, created_date INTEGER NOT NULL DEFAULT 0, start_date INTEGER NOT NULL DEFAULT 0, filename TEXT, uti TEXT, mime_type TEXT, transfer_state INTEGER NOT NULL DEFAULT 0, is_outgoing INTEGER NOT NULL DEFAULT 0)",
             "CREATE TABLE message_attachment_join(message_id INTEGER, attachment_id INTEGER)",
             "INSERT INTO chat VALUES(1,'SMS;-;+15550100','+15550100'),(2,'SMS;-;+15550200','+15550200')",
@@ -31,6 +32,7 @@ public class SmsTests
             "INSERT INTO message VALUES(2,'hello back',1,NULL,400000200,0,1,1,0,0,1)",
             "INSERT INTO message VALUES(3,'￼',2,NULL,400000300,0,1,1,1,1,0)",
             "INSERT INTO chat_message_join VALUES(1,1),(1,2),(2,3)",
+            "INSERT INTO chat_handle_join VALUES(1,1),(2,2)",
             "INSERT INTO attachment VALUES(1,'" + Guid + "',0,0,'~/Library/SMS/Attachments/ab/12/" + Guid + "/photo.jpg','public.jpeg','image/jpeg',5,0)",
             "INSERT INTO message_attachment_join VALUES(3,1)"));
         backup.WriteManifest();
@@ -48,6 +50,28 @@ public class SmsTests
         var detail = Assert.Single(attachment.AttachDetailList);
         Assert.Equal("photo.jpg", detail.FileName);
         Assert.Equal("jpeg", File.ReadAllText(detail.BackUpFilePath));
+    }
+
+    [Fact]
+    public void Ios6ChatsTakeTheirContactThroughTheChatHandleJoin()
+    {
+        IPod ipod = TestEnv.Connect(TestEnv.NewDeviceFolder(new Dictionary<string, object> { { "Version", "7.1" } }));
+        string smsDb = Path.Combine(TestEnv.NewFolder("sms6"), "sms.db");
+        File.WriteAllBytes(smsDb, BackupFixture.Sqlite(
+            "CREATE TABLE chat(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, chat_identifier TEXT)",
+            "CREATE TABLE handle(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, id TEXT, service TEXT)",
+            "CREATE TABLE message(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, text TEXT, handle_id INTEGER NOT NULL DEFAULT 0, subject TEXT, date INTEGER NOT NULL DEFAULT 0, date_read INTEGER NOT NULL DEFAULT 0, is_delivered INTEGER NOT NULL DEFAULT 0, is_finished INTEGER NOT NULL DEFAULT 0, cache_has_attachments INTEGER NOT NULL DEFAULT 0, is_read INTEGER NOT NULL DEFAULT 0, is_sent INTEGER NOT NULL DEFAULT 0)",
+            "CREATE TABLE chat_message_join(chat_id INTEGER, message_id INTEGER)",
+            "CREATE TABLE chat_handle_join(chat_id INTEGER, handle_id INTEGER)",
+            "INSERT INTO chat VALUES(1,'SMS;-;+15550100','+15550100'),(2,'iMessage;-;pal@example.org','pal@example.org')",
+            "INSERT INTO handle VALUES(1,'pal@example.org','iMessage'),(2,'+15550100','SMS')",
+            "INSERT INTO chat_handle_join VALUES(1,2),(2,1)"));
+
+        var manager = new SMS_Manager(ipod, smsDb);
+        manager.GetChat();
+
+        Assert.Equal(new[] { "+15550100", "pal@example.org" }, manager.Chatlist.Select(c => c.HandleId));
+        Assert.Equal(new[] { "SMS", "iMessage" }, manager.Chatlist.Select(c => c.HandleService));
     }
 
     [Fact]
