@@ -309,6 +309,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
             modifycontent = modifycontent.Replace("</div>", "");
             modifycontent = modifycontent.Replace("<br>", "");
             modifycontent = modifycontent.Replace("&nbsp;", " ");
+            modifycontent = modifycontent.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&amp;", "&");
             return modifycontent;
         }
 
@@ -986,6 +987,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
         {
             if (!string.IsNullOrEmpty(str))
             {
+                str = str.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                 str = str.Replace("\r\n", "</div><div>");
                 if (str.Contains("</div><div>"))
                 {

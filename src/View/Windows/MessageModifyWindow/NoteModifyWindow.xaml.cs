@@ -97,6 +97,7 @@ namespace PhoneBrowseUI.View.Windows.MessageModifyWindow
         {
             if (string.IsNullOrEmpty(str))
                 return "";
+            str = str.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
             // Each typed line break ends one div and opens the next; "a\r\nb" becomes
             // "a</div><div>b".
             str = str.Replace("\r\n", "</div><div>");
