@@ -4170,7 +4170,7 @@ namespace PhoneBrowseUI.ViewModel
                 }
                 if (flag)
                 {
-                    StringBuilder version = new StringBuilder();
+                    StringBuilder version = new StringBuilder(500);
                     // Reads CleanMaxVersion from the section named after the app. _sectionName is
                     // set in MonitorMethod, so that must run first.
                     Win32API.GetPrivateProfileString(_sectionName, "CleanMaxVersion", null, version, 500, _configPath);

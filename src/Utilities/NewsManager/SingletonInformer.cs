@@ -217,7 +217,7 @@ namespace PhoneBrowseUI.Utilities.NewsManager
             // The section name keeps the app name's original case, while CreateTriggerList
             // lowercases it for the server lookup.
             string softName = software.ProgramBaseInfo.AppName.ToString();
-            StringBuilder sBAssosValue = new StringBuilder();
+            StringBuilder sBAssosValue = new StringBuilder(300);
             String ConfigFile = Path.Combine(ToolsHelper.Tool.CommonTools.GetAPPDATAPath(), "calriVioConfig\\ConfigReg.ini");
             if (File.Exists(ConfigFile))
             {

@@ -246,7 +246,7 @@ namespace PhoneBrowseUI.View.Information
             //计数保存到配置文件
             SoftwareInfo procInfo = SoftwareInfo.getInstence();
             string appname = procInfo.ProgramBaseInfo.AppName.ToString();
-            StringBuilder pingcount = new StringBuilder();
+            StringBuilder pingcount = new StringBuilder(300);
             StringBuilder newpingcount = new StringBuilder();
             string id = triggeritem.NewsId;
             //获取用户配置文件路径

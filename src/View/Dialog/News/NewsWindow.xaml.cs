@@ -175,7 +175,7 @@ namespace PhoneBrowseUI.View.Dialog.News
         {
             ToolsHelper.RegisterInfo.SoftwareInfo softwareInfo = ToolsHelper.RegisterInfo.SoftwareInfo.getInstence();
             string appName = softwareInfo.ProgramBaseInfo.AppName.ToString();
-            StringBuilder str = new StringBuilder();
+            StringBuilder str = new StringBuilder(300);
             StringBuilder len = new StringBuilder();
 
             string contxtid = triggerDetail.NewsId;
