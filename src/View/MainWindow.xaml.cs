@@ -158,8 +158,8 @@ namespace PhoneBrowseUI.View
                 // The window has no system frame, so the maximum size is capped to the working
                 // area to keep the maximized window off the taskbar. The margin is dropped so the
                 // panel fills the screen.
-                this.MaxHeight = System.Windows.Forms.SystemInformation.WorkingArea.Height;
-                this.MaxWidth = System.Windows.Forms.SystemInformation.WorkingArea.Width;
+                this.MaxHeight = SystemParameters.WorkArea.Height;
+                this.MaxWidth = SystemParameters.WorkArea.Width;
                 this.MainPanel.Margin = new Thickness(0);
 
                 WindowState = System.Windows.WindowState.Maximized;

@@ -173,7 +173,7 @@ namespace PhoneBrowseUI.View
             // The window height is the message panel's new height plus the other blocks' heights
             // and margins plus 18. For example, 100+10+40+10+20+10+30+5+5+26+4+18 = 278.
             this.Height = e.NewSize.Height + this.MessagePromptPanel.Margin.Top + likeBorder.ActualHeight + likeBorder.Margin.Top + txtTitle.ActualHeight + txtTitle.Margin.Top + shareGrid.ActualHeight + shareGrid.Margin.Top + shareGrid.Margin.Bottom + lblTitle.ActualHeight + BottomBorder.ActualHeight + 18;
-            double screenHight = System.Windows.Forms.SystemInformation.WorkingArea.Height;
+            double screenHight = SystemParameters.WorkArea.Height;
             MainWindow mainWindowora = MainWindowManager.getInstence().MainWindowObject;  //得到主窗体 
             if (mainWindowora != null)
             {

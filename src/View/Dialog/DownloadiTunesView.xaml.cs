@@ -126,7 +126,7 @@ namespace PhoneBrowseUI.View.Dialog
                 + btnDownLoad.Margin.Bottom + HeadPanel.ActualHeight + BottomBorder.ActualHeight + MainPanel.Margin.Top + MainPanel.Margin.Bottom + 8/* DropShadowEffect.BlurRadius*/;
             this.Height = TempHeight;
 
-            double TempScreenHeight = System.Windows.Forms.SystemInformation.WorkingArea.Height;
+            double TempScreenHeight = SystemParameters.WorkArea.Height;
             // Centres the window vertically in the working area, e.g. 1040 / 2 - 158 / 2 = 441.
             Top = TempScreenHeight / 2 - this.Height / 2;
         }

@@ -120,7 +120,7 @@ namespace PhoneBrowseUI.View.Dialog
                 txtMessage.Margin.Top +
                 e.NewSize.Height + tipsPanel.Margin.Top +
                 tipsPanel.Margin.Bottom + wpanelButton.ActualHeight + wpanelButton.Margin.Bottom + BottomBorder.ActualHeight + CheckPanel.ActualHeight + 11 + CheckPanel.Margin.Top + wpanelButton.Margin.Top;
-            double maxHeight = System.Windows.Forms.SystemInformation.WorkingArea.Height;
+            double maxHeight = SystemParameters.WorkArea.Height;
             MainWindow MainWindowObject = MainWindowManager.getInstence().MainWindowObject;
             if (MainWindowObject != null)
             {

@@ -79,7 +79,7 @@ namespace PhoneBrowseUI.View.Windows
 
                 // The window is recentred vertically on the primary screen's working area after
                 // every height change.
-                double availableHeight = System.Windows.Forms.SystemInformation.WorkingArea.Height;
+                double availableHeight = SystemParameters.WorkArea.Height;
                 this.Top = availableHeight / 2 - this.Height / 2;
             }
         }
