@@ -339,10 +339,10 @@ namespace PhoneBrowseUI.MessageInformation
             if (AllPersionDic != null && AllPersionDic.Count > 0)
             {
                 // Repeats the acknowledge message every 100 ms until the device answers
-                // "SDMessageDeviceReadyToReceiveChanges". Each other reply carries records of the
-                // sub-entities (phone, e-mail, address and so on), and each record is filed under
-                // every contact listed in its "contact" field. This loop runs only when the first
-                // batch held at least one contact.
+                // "SDMessageDeviceReadyToReceiveChanges" or gives no reply. Each other reply
+                // carries records of the sub-entities (phone, e-mail, address and so on), and each
+                // record is filed under every contact listed in its "contact" field. This loop
+                // runs only when the first batch held at least one contact.
                 while (true)
                 {
                     replyMessage = SendMessageGetReply(sendMsgXml, true);
@@ -397,6 +397,10 @@ namespace PhoneBrowseUI.MessageInformation
                                 }
                             }
                         }
+                    }
+                    else
+                    {
+                        break;
                     }
                     System.Threading.Thread.Sleep(100);
                 }
