@@ -75,6 +75,41 @@ public class SmsTests
     }
 
     [Fact]
+    public void AttachmentsOfASecondDeviceAreMatchedAgainstItsOwnBackup()
+    {
+        foreach (string guid in new[] { "11111111-2222-3333-4444-555555555555", "66666666-7777-8888-9999-AAAAAAAAAAAA" })
+        {
+            IPod ipod = TestEnv.Connect(TestEnv.NewDeviceFolder(new Dictionary<string, object> { { "Version", "9.0" } }));
+            var backup = new BackupFixture(ipod.DeviceInfo.SerialNumberForHashing);
+            backup.Dir("MediaDomain", "");
+            backup.File("MediaDomain", "Library/SMS/Attachments/cd/34/" + guid + "/clip.mov", BackupFixture.Text(guid));
+            string smsDb = Path.Combine(TestEnv.NewFolder("sms6"), "sms.db");
+            File.WriteAllBytes(smsDb, BackupFixture.Sqlite(
+                "CREATE TABLE chat(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, chat_identifier TEXT)",
+                "CREATE TABLE handle(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, id TEXT, service TEXT)",
+                "CREATE TABLE message(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, text TEXT, handle_id INTEGER NOT NULL DEFAULT 0, subject TEXT, date INTEGER NOT NULL DEFAULT 0, date_read INTEGER NOT NULL DEFAULT 0, is_delivered INTEGER NOT NULL DEFAULT 0, is_finished INTEGER NOT NULL DEFAULT 0, cache_has_attachments INTEGER NOT NULL DEFAULT 0, is_read INTEGER NOT NULL DEFAULT 0, is_sent INTEGER NOT NULL DEFAULT 0)",
+                "CREATE TABLE chat_message_join(chat_id INTEGER, message_id INTEGER)",
+                "CREATE TABLE chat_handle_join(chat_id INTEGER, handle_id INTEGER)",
+                "CREATE TABLE attachment(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, created_date INTEGER NOT NULL DEFAULT 0, start_date INTEGER NOT NULL DEFAULT 0, filename TEXT, uti TEXT, mime_type TEXT, transfer_state INTEGER NOT NULL DEFAULT 0, is_outgoing INTEGER NOT NULL DEFAULT 0)",
+                "CREATE TABLE message_attachment_join(message_id INTEGER, attachment_id INTEGER)",
+                "INSERT INTO chat VALUES(1,'SMS;-;+15550100','+15550100')",
+                "INSERT INTO handle VALUES(1,'+15550100','SMS')",
+                "INSERT INTO chat_handle_join VALUES(1,1)",
+                "INSERT INTO message VALUES(1,'￼',1,NULL,400000300,0,1,1,1,1,0)",
+                "INSERT INTO chat_message_join VALUES(1,1)",
+                "INSERT INTO attachment VALUES(1,'" + guid + "',0,0,'~/Library/SMS/Attachments/cd/34/" + guid + "/clip.mov','public.movie','video/quicktime',5,0)",
+                "INSERT INTO message_attachment_join VALUES(1,1)"));
+            backup.WriteManifest();
+
+            var manager = new SMS_Manager(ipod, smsDb);
+            manager.GetChat();
+
+            var attachment = Assert.Single(manager.Chatlist[0].MsgModelList[0].AttachmentList);
+            Assert.Equal(guid, File.ReadAllText(Assert.Single(attachment.AttachDetailList).BackUpFilePath));
+        }
+    }
+
+    [Fact]
     public void ReadsTheIos5LayoutWhenTheDeviceRunsIos5()
     {
         IPod ipod = TestEnv.Connect(TestEnv.NewDeviceFolder(new Dictionary<string, object> { { "Version", "5.1.1" } }));
