@@ -11,6 +11,17 @@ public class SmsTests
 {
     private const string Guid = "AAAAAAAA-BBBB-CCCC-DDDD-EEEEEEEEEEEE";
 
+    /// <summary>An iOS 6 and later sms.db: the tables the reader queries, then the given rows.</summary>
+    private static byte[] Ios6Database(params string[] rows) => BackupFixture.Sqlite(new[] {
+        "CREATE TABLE chat(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, chat_identifier TEXT)",
+        "CREATE TABLE handle(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, id TEXT, service TEXT)",
+        "CREATE TABLE message(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, text TEXT, handle_id INTEGER NOT NULL DEFAULT 0, subject TEXT, date INTEGER NOT NULL DEFAULT 0, date_read INTEGER NOT NULL DEFAULT 0, is_delivered INTEGER NOT NULL DEFAULT 0, is_finished INTEGER NOT NULL DEFAULT 0, cache_has_attachments INTEGER NOT NULL DEFAULT 0, is_read INTEGER NOT NULL DEFAULT 0, is_sent INTEGER NOT NULL DEFAULT 0)",
+        "CREATE TABLE chat_message_join(chat_id INTEGER, message_id INTEGER)",
+        "CREATE TABLE chat_handle_join(chat_id INTEGER, handle_id INTEGER)",
+        "CREATE TABLE attachment(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, created_date INTEGER NOT NULL DEFAULT 0, start_date INTEGER NOT NULL DEFAULT 0, filename TEXT, uti TEXT, mime_type TEXT, transfer_state INTEGER NOT NULL DEFAULT 0, is_outgoing INTEGER NOT NULL DEFAULT 0)",
+        "CREATE TABLE message_attachment_join(message_id INTEGER, attachment_id INTEGER)"
+    }.Concat(rows).ToArray());
+
     [Fact]
     public void ReadsIos6ChatsWithMessagesBothWaysAndAnAttachmentFromTheBackup()
     {
@@ -18,14 +29,7 @@ public class SmsTests
         var backup = new BackupFixture(ipod.DeviceInfo.SerialNumberForHashing);
         backup.Dir("HomeDomain", "").Dir("MediaDomain", "");
         backup.File("MediaDomain", "Library/SMS/Attachments/ab/12/" + Guid + "/photo.jpg", BackupFixture.Text("jpeg"));
-        string smsDb = backup.File("HomeDomain", "Library/SMS/sms.db", BackupFixture.Sqlite(
-            "CREATE TABLE chat(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, chat_identifier TEXT)",
-            "CREATE TABLE handle(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, id TEXT, service TEXT)",
-            "CREATE TABLE message(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, text TEXT, handle_id INTEGER NOT NULL DEFAULT 0, subject TEXT, date INTEGER NOT NULL DEFAULT 0, date_read INTEGER NOT NULL DEFAULT 0, is_delivered INTEGER NOT NULL DEFAULT 0, is_finished INTEGER NOT NULL DEFAULT 0, cache_has_attachments INTEGER NOT NULL DEFAULT 0, is_read INTEGER NOT NULL DEFAULT 0, is_sent INTEGER NOT NULL DEFAULT 0)",
-            "CREATE TABLE chat_message_join(chat_id INTEGER, message_id INTEGER)",
-            "CREATE TABLE chat_handle_join(chat_id INTEGER, handle_id INTEGER)",
-            "CREATE TABLE attachment(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, created_date INTEGER NOT NULL DEFAULT 0, start_date INTEGER NOT NULL DEFAULT 0, filename TEXT, uti TEXT, mime_type TEXT, transfer_state INTEGER NOT NULL DEFAULT 0, is_outgoing INTEGER NOT NULL DEFAULT 0)",
-            "CREATE TABLE message_attachment_join(message_id INTEGER, attachment_id INTEGER)",
+        string smsDb = backup.File("HomeDomain", "Library/SMS/sms.db", Ios6Database(
             "INSERT INTO chat VALUES(1,'SMS;-;+15550100','+15550100'),(2,'SMS;-;+15550200','+15550200')",
             "INSERT INTO handle VALUES(1,'+15550100','SMS'),(2,'+15550200','SMS')",
             "INSERT INTO message VALUES(1,'hi there',1,NULL,400000000,400000100,1,1,0,1,0)",
@@ -57,12 +61,7 @@ public class SmsTests
     {
         IPod ipod = TestEnv.Connect(TestEnv.NewDeviceFolder(new Dictionary<string, object> { { "Version", "7.1" } }));
         string smsDb = Path.Combine(TestEnv.NewFolder("sms6"), "sms.db");
-        File.WriteAllBytes(smsDb, BackupFixture.Sqlite(
-            "CREATE TABLE chat(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, chat_identifier TEXT)",
-            "CREATE TABLE handle(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, id TEXT, service TEXT)",
-            "CREATE TABLE message(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, text TEXT, handle_id INTEGER NOT NULL DEFAULT 0, subject TEXT, date INTEGER NOT NULL DEFAULT 0, date_read INTEGER NOT NULL DEFAULT 0, is_delivered INTEGER NOT NULL DEFAULT 0, is_finished INTEGER NOT NULL DEFAULT 0, cache_has_attachments INTEGER NOT NULL DEFAULT 0, is_read INTEGER NOT NULL DEFAULT 0, is_sent INTEGER NOT NULL DEFAULT 0)",
-            "CREATE TABLE chat_message_join(chat_id INTEGER, message_id INTEGER)",
-            "CREATE TABLE chat_handle_join(chat_id INTEGER, handle_id INTEGER)",
+        File.WriteAllBytes(smsDb, Ios6Database(
             "INSERT INTO chat VALUES(1,'SMS;-;+15550100','+15550100'),(2,'iMessage;-;pal@example.org','pal@example.org')",
             "INSERT INTO handle VALUES(1,'pal@example.org','iMessage'),(2,'+15550100','SMS')",
             "INSERT INTO chat_handle_join VALUES(1,2),(2,1)"));
@@ -84,14 +83,7 @@ public class SmsTests
             backup.Dir("MediaDomain", "");
             backup.File("MediaDomain", "Library/SMS/Attachments/cd/34/" + guid + "/clip.mov", BackupFixture.Text(guid));
             string smsDb = Path.Combine(TestEnv.NewFolder("sms6"), "sms.db");
-            File.WriteAllBytes(smsDb, BackupFixture.Sqlite(
-                "CREATE TABLE chat(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, chat_identifier TEXT)",
-                "CREATE TABLE handle(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, id TEXT, service TEXT)",
-                "CREATE TABLE message(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, text TEXT, handle_id INTEGER NOT NULL DEFAULT 0, subject TEXT, date INTEGER NOT NULL DEFAULT 0, date_read INTEGER NOT NULL DEFAULT 0, is_delivered INTEGER NOT NULL DEFAULT 0, is_finished INTEGER NOT NULL DEFAULT 0, cache_has_attachments INTEGER NOT NULL DEFAULT 0, is_read INTEGER NOT NULL DEFAULT 0, is_sent INTEGER NOT NULL DEFAULT 0)",
-                "CREATE TABLE chat_message_join(chat_id INTEGER, message_id INTEGER)",
-                "CREATE TABLE chat_handle_join(chat_id INTEGER, handle_id INTEGER)",
-                "CREATE TABLE attachment(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, created_date INTEGER NOT NULL DEFAULT 0, start_date INTEGER NOT NULL DEFAULT 0, filename TEXT, uti TEXT, mime_type TEXT, transfer_state INTEGER NOT NULL DEFAULT 0, is_outgoing INTEGER NOT NULL DEFAULT 0)",
-                "CREATE TABLE message_attachment_join(message_id INTEGER, attachment_id INTEGER)",
+            File.WriteAllBytes(smsDb, Ios6Database(
                 "INSERT INTO chat VALUES(1,'SMS;-;+15550100','+15550100')",
                 "INSERT INTO handle VALUES(1,'+15550100','SMS')",
                 "INSERT INTO chat_handle_join VALUES(1,1)",
