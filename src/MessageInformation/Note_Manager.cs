@@ -289,10 +289,6 @@ namespace PhoneBrowseUI.MessageInformation
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
-                if (replyMessage == null)
-                {
-                    break;
-                }
 
                 if (replyMessage != null)
                 {
@@ -306,6 +302,10 @@ namespace PhoneBrowseUI.MessageInformation
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
 
@@ -396,14 +396,11 @@ namespace PhoneBrowseUI.MessageInformation
             // 循环发送直到 收到 SDMessageDeviceReadyToReceiveChanges
 
             bool finded = false;
-            // This loop resends until a reply holds a boolean false; a null reply ends it early.
+            // This loop follows the same rule as the single-note insert: a boolean false in a
+            // reply, or a null reply, ends the resending.
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
-                if (replyMessage == null)
-                {
-                    break;
-                }
 
                 if (replyMessage != null)
                 {
@@ -417,6 +414,10 @@ namespace PhoneBrowseUI.MessageInformation
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
 
@@ -512,10 +513,6 @@ namespace PhoneBrowseUI.MessageInformation
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
-                if (replyMessage == null)
-                {
-                    break;
-                }
 
                 if (replyMessage != null)
                 {
@@ -529,6 +526,10 @@ namespace PhoneBrowseUI.MessageInformation
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
 
@@ -622,10 +623,6 @@ namespace PhoneBrowseUI.MessageInformation
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
-                if (replyMessage == null)
-                {
-                    break;
-                }
                 if (replyMessage != null)
                 {
                     foreach (object msg in replyMessage)
@@ -638,6 +635,10 @@ namespace PhoneBrowseUI.MessageInformation
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
             {
@@ -755,14 +756,11 @@ namespace PhoneBrowseUI.MessageInformation
             // 循环发送直到 收到 SDMessageDeviceReadyToReceiveChanges
 
             bool finded = false;
-            // This loop ends when a reply holds a boolean false, or at a null reply.
+            // This loop follows the same rule as the other ModifyNotes overload: a boolean false
+            // in a reply, or a null reply, ends it.
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
-                if (replyMessage == null)
-                {
-                    break;
-                }
                 if (replyMessage != null)
                 {
                     foreach (object msg in replyMessage)
@@ -775,6 +773,10 @@ namespace PhoneBrowseUI.MessageInformation
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
             {
@@ -895,10 +897,6 @@ namespace PhoneBrowseUI.MessageInformation
             while (!finded)
             {
                 replyMessage = SendMessageGetReply(strPlist, true);
-                if (replyMessage == null)
-                {
-                    break;
-                }
                 if (replyMessage != null)
                 {
                     foreach (object msg in replyMessage)
@@ -911,6 +909,10 @@ namespace PhoneBrowseUI.MessageInformation
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
 
