@@ -126,16 +126,8 @@ namespace PhoneBrowseUI.AttachBehavior.ListItem
                     {
                         foreach (FileDetailViewModel fileInfo in listViewItems)
                         {
-                            if (!fileInfo.IsChecked)
-                            {
-                                fileInfo.IsChecked = false;
-                                listView.SelectedItems.Remove(fileInfo);
-                            }
-                            else
-                            {
-                                fileInfo.IsChecked = false;
-                                listView.SelectedItems.Remove(fileInfo);
-                            }
+                            fileInfo.IsChecked = false;
+                            listView.SelectedItems.Remove(fileInfo);
                         }
                     }
                 }
