@@ -262,8 +262,8 @@ namespace PhoneBrowseUI.Utilities
 
                     // A trigger element without a name attribute throws NullReferenceException
                     // here when the sequence is enumerated.
-                    IEnumerable<n<string>> TriggerNode = from order in softwareNode.Descendants("target").Descendants("trigger")
-                                                         select new n<string>(order.Attribute("name").Value);
+                    IEnumerable<Named<string>> TriggerNode = from order in softwareNode.Descendants("target").Descendants("trigger")
+                                                             select new Named<string>(order.Attribute("name").Value);
 
                     if (TriggerNode != null)
                     {

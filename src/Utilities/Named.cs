@@ -3,9 +3,9 @@ namespace PhoneBrowseUI.Utilities
     /// <summary>
     /// Holds one value under the name Name, for projections in LINQ queries.
     /// </summary>
-    public class n<T>
+    public class Named<T>
     {
-        public n(T name)
+        public Named(T name)
         {
             Name = name;
         }
