@@ -1261,11 +1261,9 @@ namespace PhoneBrowseUI.MessageInformation
              // A contact that yields no fields at all is skipped and does not consume a key.
              if (subdic.Count() > 0)
              {
-                 // The counter is incremented before it becomes the key, so keys never repeat
-                 // within one instance. The child records built by AddAllInfro above were created
-                 // after this increment.
-                 // Dictionary.Add would throw on a duplicate key. The increment before AddAllInfro
-                 // keeps keys unique for this instance.
+                 // The counter was incremented before AddAllInfro, so the child records built
+                 // there name this key, and keys never repeat within one instance (Dictionary.Add
+                 // would throw on a duplicate key).
                  topdic.Add(singlePerIndex.ToString(), subdic);
              }
              else
