@@ -212,15 +212,23 @@ namespace PhoneBrowseUI.MessageInformation
                     }
                 }
             }
-            // Keeps resending the acknowledge message until a reply's first element is
-            // SDMessageDeviceReadyToReceiveChanges. Records in these intermediate replies are not
-            // added to AllBookmarksDic. A null reply throws here.
+            // Keeps resending the acknowledge message until there is no reply or a reply's first
+            // element is SDMessageDeviceReadyToReceiveChanges. The records of each reply in
+            // between are added to AllBookmarksDic.
             while (true)
             {
                 replyMsg = SendMessageGetReply(sendMsg, true);
-                if (replyMsg[0].ToString().Trim() == "SDMessageDeviceReadyToReceiveChanges")
+                if (replyMsg == null || replyMsg[0].ToString().Trim() == "SDMessageDeviceReadyToReceiveChanges")
                 {
                     break;
+                }
+                dicBookmarks = GetDictionaryFromReply(replyMsg);
+                if (dicBookmarks != null)
+                {
+                    foreach (KeyValuePair<string, object> item in dicBookmarks)
+                    {
+                        AllBookmarksDic[item.Key] = (Dictionary<string, object>)item.Value;
+                    }
                 }
             }
 
@@ -299,7 +307,7 @@ namespace PhoneBrowseUI.MessageInformation
             sendMsg = PListReadWrite.writeXml(sendMsgList);
             bool isEnd = false;
             // Resends the acknowledge message until some element of a reply is the boolean false.
-            // Null replies, and replies without a false, go round again.
+            // Replies without a false go round again; a null reply ends the loop.
             while (!isEnd)
             {
                 replyMsg = SendMessageGetReply(sendMsg, true);
@@ -315,6 +323,10 @@ namespace PhoneBrowseUI.MessageInformation
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
             #endregion
@@ -418,6 +430,10 @@ namespace PhoneBrowseUI.MessageInformation
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
             #endregion
@@ -568,6 +584,10 @@ namespace PhoneBrowseUI.MessageInformation
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
             #endregion

@@ -459,8 +459,8 @@ namespace PhoneBrowseUI.MessageInformation
 
             bool isSessionok = false;
 
-            // Loops until some reply has a false boolean; if the device never sends one, this
-            // never ends.
+            // Loops until some reply has a false boolean or there is no reply; if the device keeps
+            // replying without one, this never ends.
             while (!isSessionok)
             {
                 replyMessage = SendMessageGetReply(strMessageSendOut, true);
@@ -477,6 +477,10 @@ namespace PhoneBrowseUI.MessageInformation
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
 
@@ -635,6 +639,10 @@ namespace PhoneBrowseUI.MessageInformation
                         }
                     }
                 }
+                else
+                {
+                    break;
+                }
             }
 
             msg_obj_array = PrepareDelData(delCalendarsIDList);
@@ -728,6 +736,10 @@ namespace PhoneBrowseUI.MessageInformation
                             }
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
 

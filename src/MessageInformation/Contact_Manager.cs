@@ -476,9 +476,9 @@ namespace PhoneBrowseUI.MessageInformation
             //每发一次奇数次的确认包，都会返回一次数据，需要屏蔽此数据
             bool hadReplyData = false;
 
-            // Keeps sending the acknowledge message until a reply holds a boolean false; replies
-            // without one are read and dropped. There is no retry limit, so a device that never
-            // sends false keeps this loop running.
+            // Keeps sending the acknowledge message until a reply holds a boolean false or there is
+            // no reply; replies without one are read and dropped. There is no retry limit, so a
+            // device that keeps replying without false keeps this loop running.
             while (!hadReplyData)
             {
                 replyMessage = SendMessageGetReply(sendMsgXml, true);
@@ -493,6 +493,10 @@ namespace PhoneBrowseUI.MessageInformation
                             hadReplyData = true;
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
 
@@ -632,6 +636,10 @@ namespace PhoneBrowseUI.MessageInformation
                         }
                     }
                 }
+                else
+                {
+                    break;
+                }
             }
 
 
@@ -753,6 +761,10 @@ namespace PhoneBrowseUI.MessageInformation
                             hadReplyData = true;
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
             sendMsgList = new List<object>();
@@ -1106,7 +1118,9 @@ namespace PhoneBrowseUI.MessageInformation
 
                 // orgPersionDic must hold DOMAIN_CONTACT, otherwise the indexer throws.
                 Dictionary<string, object> orginContractInfo = (Dictionary<string, object>)orgPersionDic[DOMAIN_CONTACT];
-                Dictionary<string, object> newContractInfo = (Dictionary<string, object>)singlePersionDic[DOMAIN_CONTACT];
+                // A copy of the new fields, so that taking them out below leaves the caller's record
+                // as it was.
+                Dictionary<string, object> newContractInfo = singlePersionDic[DOMAIN_CONTACT] == null ? null : new Dictionary<string, object>((Dictionary<string, object>)singlePersionDic[DOMAIN_CONTACT]);
                 // With no old record the new fields alone are sent; otherwise (else branch) the new
                 // fields are merged into the old record, so fields the edit does not give are kept.
                 if (orginContractInfo == null)
@@ -1114,8 +1128,7 @@ namespace PhoneBrowseUI.MessageInformation
                     if (newContractInfo != null)
                     {
                         // Walks a copy of the keys so that entries can be removed from
-                        // newContractInfo inside the loop. After this, the caller's contact-field
-                        // dictionary is left empty.
+                        // newContractInfo inside the loop.
                         List<string> newContractKeyList = newContractInfo.Keys.ToList<string>();
                         foreach (string key in newContractKeyList)
                         {
@@ -3103,6 +3116,10 @@ namespace PhoneBrowseUI.MessageInformation
                             hadReplyData = true;
                         }
                     }
+                }
+                else
+                {
+                    break;
                 }
             }
 

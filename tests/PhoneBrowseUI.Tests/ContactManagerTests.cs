@@ -125,6 +125,7 @@ public class ContactManagerTests
         manager.OpenMobileSync();
         manager.ModifyContact(changed, ann);
         manager.CloseMobileSync();
+        Assert.Equal("Anna", Fields((D)changed["1"])["first name"]);
 
         D all = Query(manager);
         D anna = (D)all["1"];
@@ -139,6 +140,20 @@ public class ContactManagerTests
         manager.CloseMobileSync();
 
         Assert.Equal(new[] { "1" }, Query(manager).Keys);
+    }
+
+    /// <summary>Without a sync service every reply is null; each session must still end.</summary>
+    [Fact]
+    public void SessionsEndWhenTheDeviceGivesNoReply()
+    {
+        var manager = new Contact_Manager(Device());
+        var sessions = new System.Action[]
+        {
+            () => manager.InsertContact(new D()), () => manager.ModifyContact(new D(), new D()),
+            () => manager.DelContract(TestEnv.L("1")), () => manager.ModifyContact(new D { { "1", new D() } }, "1"),
+        };
+        foreach (System.Action session in sessions)
+            Assert.True(System.Threading.Tasks.Task.Run(session).Wait(5000));
     }
 
     [Fact]
