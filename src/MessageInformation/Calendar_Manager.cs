@@ -317,8 +317,9 @@ namespace PhoneBrowseUI.MessageInformation
                         else
                         {
                             List<object> itemOwnerList = null;
-                            // Records other than events, such as alarms, are not matched by their
-                            // owner list; each one is added under every event of every calendar.
+                            // Records other than events, such as alarms, are added under each
+                            // event their owner list names, or under every event when they have
+                            // no owner list.
                             if (iCalendarDic.ContainsKey(ITEM_OWNER_KEY)) //这里将所有逆序属于event的item单独存到一个字典中。
                             {
                                 itemOwnerList = (List<object>)iCalendarDic[ITEM_OWNER_KEY];
@@ -354,7 +355,7 @@ namespace PhoneBrowseUI.MessageInformation
                                 {
                                     Dictionary<string, object> eventitemDic = (Dictionary<string, object>)eventDic[eventItemKey];
 
-                                    if (eventitemDic != null)
+                                    if (eventitemDic != null && (itemOwnerList == null || itemOwnerList.Contains(eventItemKey)))
                                     {
                                         if (eventitemDic.ContainsKey(itemType))
                                         {

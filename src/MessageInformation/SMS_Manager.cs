@@ -379,11 +379,11 @@ namespace PhoneBrowseUI.MessageInformation
                             AttachmentModel attModel = new AttachmentModel();
                             attModel.MsgID = MsgID;
                             attModel.RowID = dbReader["ROWID"] != null ? Convert.ToInt32(dbReader["ROWID"]) : 0;
-                            // guid is tested against DBNull, so a NULL column becomes an empty
-                            // string rather than the text of DBNull.
+                            // guid and the dates are tested against DBNull, so a NULL guid becomes
+                            // an empty string and a NULL date 0.
                             attModel.AttGUID = dbReader["guid"] != DBNull.Value ? dbReader["guid"].ToString() : "";
-                            attModel.CreateDate = dbReader["created_date"] != null ? long.Parse(dbReader["created_date"].ToString()) : 0;
-                            attModel.StartDate = dbReader["start_date"] != null ? long.Parse(dbReader["start_date"].ToString()) : 0;
+                            attModel.CreateDate = dbReader["created_date"] != DBNull.Value ? long.Parse(dbReader["created_date"].ToString()) : 0;
+                            attModel.StartDate = dbReader["start_date"] != DBNull.Value ? long.Parse(dbReader["start_date"].ToString()) : 0;
                             attModel.FileName = dbReader["filename"] != null ? dbReader["filename"].ToString() : "";
                             attModel.UtiName = dbReader["uti"] != null ? dbReader["uti"].ToString() : "";
                             attModel.MimeType = dbReader["mime_type"] != null ? dbReader["mime_type"].ToString() : "";
@@ -431,8 +431,8 @@ namespace PhoneBrowseUI.MessageInformation
                             attModel.MsgID = MsgID;
                             attModel.RowID = dbReader["ROWID"] != null ? Convert.ToInt32(dbReader["ROWID"]) : 0;
                             attModel.AttGUID = dbReader["attachment_guid"] != DBNull.Value ? dbReader["attachment_guid"].ToString() : "";
-                            attModel.CreateDate = dbReader["created_date"] != null ? long.Parse(dbReader["created_date"].ToString()) : 0;
-                            attModel.StartDate = dbReader["start_date"] != null ? long.Parse(dbReader["start_date"].ToString()) : 0;
+                            attModel.CreateDate = dbReader["created_date"] != DBNull.Value ? long.Parse(dbReader["created_date"].ToString()) : 0;
+                            attModel.StartDate = dbReader["start_date"] != DBNull.Value ? long.Parse(dbReader["start_date"].ToString()) : 0;
                             attModel.FileName = dbReader["filename"] != null ? dbReader["filename"].ToString() : "";
                             attModel.UtiName = dbReader["uti_type"] != null ? dbReader["uti_type"].ToString() : "";
                             attModel.MimeType = dbReader["mime_type"] != null ? dbReader["mime_type"].ToString() : "";

@@ -328,7 +328,7 @@ namespace PhoneBrowseUI.ViewModel
                         Directory.CreateDirectory(localCurrDir);
                     }
                     // Subfolders are exported by recursion. Files are copied here directly, and
-                    // their failures add nothing to ResultList.
+                    // each failed copy is recorded under its own name.
                     List<ManifestDataModel> childrenlist = GetChildrenByModel(folder);
                     if (childrenlist != null && childrenlist.Count() > 0)
                     {
@@ -363,7 +363,11 @@ namespace PhoneBrowseUI.ViewModel
                                         {
                                             CopyFileFromDevice(child.FileBackUpPath, localCurrFile);
                                         }
-                                        catch { }
+                                        catch
+                                        {
+                                            ResultList.MediaFaildCount++;
+                                            ResultList.RecordReult(itemName, CalrivioPodLib.CommonEnum.ResultTypeEnum.Failed, "MSG_TranResult_Failed_Unknown_Erorr", null);
+                                        }
                                     }
                                     else
                                     {
@@ -375,11 +379,17 @@ namespace PhoneBrowseUI.ViewModel
                         }
 
                         // Only the top-level folder gets a result entry. Its nested items are not
-                        // counted one by one.
-                        if (IsRoot)
+                        // counted one by one. A folder cut short by a break, such as running out
+                        // of space, is recorded as cancelled, as the items after it are.
+                        if (IsRoot && !threadBreak)
                         {
                             ResultList.MediaSuccessCount++;
                             ResultList.RecordReult(foldername, CalrivioPodLib.CommonEnum.ResultTypeEnum.OK, "MSG_TranResult_Success", null);
+                        }
+                        else if (IsRoot)
+                        {
+                            ResultList.MediaIgnoreCount++;
+                            ResultList.RecordReult(foldername, CalrivioPodLib.CommonEnum.ResultTypeEnum.Ignore, "MSG_TranResult_Cancelled", null);
                         }
                     }
                 }
@@ -427,6 +437,7 @@ namespace PhoneBrowseUI.ViewModel
                     }
                 };
                 Thread childThread = new Thread(childMethodStart);
+                childThread.Start();
             }
 
             // IsCover is cleared here, so it covers only the current clash.
@@ -470,6 +481,7 @@ namespace PhoneBrowseUI.ViewModel
                     }
                 };
                 Thread childThread = new Thread(childMethodStart);
+                childThread.Start();
                 if (IsCover || IsAllCover)
                 {
                     IsCover = false;

@@ -81,6 +81,8 @@ public class BackupTests
         var fileA = Child(manager, notes, "a.txt");
         string target = TestEnv.NewFolder("export");
         File.WriteAllText(Path.Combine(target, "a.txt"), "older");
+        using var clash = new ManualResetEventSlim();
+        manager.FileExistsEvent += () => clash.Set();
 
         Export(manager, new List<ManifestDataModel> { notes, fileA }, target);
 
@@ -89,10 +91,11 @@ public class BackupTests
         Assert.Equal("older", File.ReadAllText(Path.Combine(target, "a.txt")));
         Assert.Equal("alpha", File.ReadAllText(Path.Combine(target, "a(1).txt")));
         Assert.Equal(2, CalrivioPodLib.Transfer.MediaTrans.ResultSingleton.getInstence().MediaSuccessCount);
+        Assert.True(clash.Wait(5000));
     }
 
     [Fact]
-    public void AFailedCopyIsCountedAsAFailure()
+    public void AFailedCopyOrACutShortFolderIsNotCountedAsASuccess()
     {
         var (ipod, serial, backup) = NewBackup();
         BackupFileManager manager = Manager(ipod, serial);
@@ -105,6 +108,13 @@ public class BackupTests
         var results = CalrivioPodLib.Transfer.MediaTrans.ResultSingleton.getInstence();
         Assert.Equal(0, results.MediaSuccessCount);
         Assert.Equal(1, results.MediaFaildCount);
+
+        Export(manager, new List<ManifestDataModel> { notes }, TestEnv.NewFolder("export"));
+        Assert.Equal(1, results.MediaFaildCount);
+
+        manager.FileProgressMessageEvent += (id, parms) => { if (id == "MSG_iBook_Copy_Subfile") manager.SyncCancel(); };
+        Export(manager, new List<ManifestDataModel> { notes }, TestEnv.NewFolder("export"));
+        Assert.Equal(0, results.MediaSuccessCount);
     }
 
     [Fact]

@@ -18,7 +18,7 @@ public class SmsTests
         "CREATE TABLE message(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, text TEXT, handle_id INTEGER NOT NULL DEFAULT 0, subject TEXT, date INTEGER NOT NULL DEFAULT 0, date_read INTEGER NOT NULL DEFAULT 0, is_delivered INTEGER NOT NULL DEFAULT 0, is_finished INTEGER NOT NULL DEFAULT 0, cache_has_attachments INTEGER NOT NULL DEFAULT 0, is_read INTEGER NOT NULL DEFAULT 0, is_sent INTEGER NOT NULL DEFAULT 0)",
         "CREATE TABLE chat_message_join(chat_id INTEGER, message_id INTEGER)",
         "CREATE TABLE chat_handle_join(chat_id INTEGER, handle_id INTEGER)",
-        "CREATE TABLE attachment(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, created_date INTEGER NOT NULL DEFAULT 0, start_date INTEGER NOT NULL DEFAULT 0, filename TEXT, uti TEXT, mime_type TEXT, transfer_state INTEGER NOT NULL DEFAULT 0, is_outgoing INTEGER NOT NULL DEFAULT 0)",
+        "CREATE TABLE attachment(ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT, created_date INTEGER DEFAULT 0, start_date INTEGER DEFAULT 0, filename TEXT, uti TEXT, mime_type TEXT, transfer_state INTEGER NOT NULL DEFAULT 0, is_outgoing INTEGER NOT NULL DEFAULT 0)",
         "CREATE TABLE message_attachment_join(message_id INTEGER, attachment_id INTEGER)"
     }.Concat(rows).ToArray());
 
@@ -37,7 +37,7 @@ public class SmsTests
             "INSERT INTO message VALUES(3,'￼',2,NULL,400000300,0,1,1,1,1,0)",
             "INSERT INTO chat_message_join VALUES(1,1),(1,2),(2,3)",
             "INSERT INTO chat_handle_join VALUES(1,1),(2,2)",
-            "INSERT INTO attachment VALUES(1,'" + Guid + "',0,0,'~/Library/SMS/Attachments/ab/12/" + Guid + "/photo.jpg','public.jpeg','image/jpeg',5,0)",
+            "INSERT INTO attachment VALUES(1,'" + Guid + "',NULL,NULL,'~/Library/SMS/Attachments/ab/12/" + Guid + "/photo.jpg','public.jpeg','image/jpeg',5,0)",
             "INSERT INTO message_attachment_join VALUES(3,1)"));
         backup.WriteManifest();
 

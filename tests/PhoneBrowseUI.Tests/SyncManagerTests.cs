@@ -117,13 +117,16 @@ public class SyncManagerTests
     [Fact]
     public void CalendarEventsComeWithTheirAlarmAndRecurrence()
     {
-        D calendars = QueryCalendars(new Calendar_Manager(Device("com.apple.Calendars", CalendarStore())));
+        D store = CalendarStore();
+        store["2/11"] = new D { { "summary", "Lunch" }, { "calendar", TestEnv.L("1/2") }, { Entity, "com.apple.calendars.Event" } };
+        D calendars = QueryCalendars(new Calendar_Manager(Device("com.apple.Calendars", store)));
 
         Assert.Equal(new[] { "1/1", "1/2" }, calendars.Keys.OrderBy(k => k));
         D review = (D)Events(calendars, "1/2")["2/10"];
         Assert.Equal("Review", review["summary"]);
         Assert.Equal(-1800, ((D)((D)review["com.apple.calendars.DisplayAlarm"])["4/5"])["triggerduration"]);
         Assert.Equal("weekly", ((D)((D)review["com.apple.calendars.Recurrence"])["5/19"])["frequency"]);
+        Assert.DoesNotContain("com.apple.calendars.DisplayAlarm", ((D)Events(calendars, "1/2")["2/11"]).Keys);
     }
 
     [Fact]

@@ -353,11 +353,11 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
                             AttachmentModel attModel = new AttachmentModel();
                             attModel.MsgID = MsgID;
                             attModel.RowID = reader["ROWID"] != null ? Convert.ToInt32(reader["ROWID"]) : 0;
-                            // This is the only column compared with DBNull.Value, so a NULL guid
-                            // becomes "" instead of the text that ToString gives.
+                            // The guid and the two dates are compared with DBNull.Value, so a NULL
+                            // guid becomes "" and a NULL date 0.
                             attModel.AttGUID = reader["attachment_guid"] != DBNull.Value ? reader["attachment_guid"].ToString() : "";
-                            attModel.CreateDate = reader["created_date"] != null ? long.Parse(reader["created_date"].ToString()) : 0;
-                            attModel.StartDate = reader["start_date"] != null ? long.Parse(reader["start_date"].ToString()) : 0;
+                            attModel.CreateDate = reader["created_date"] != DBNull.Value ? long.Parse(reader["created_date"].ToString()) : 0;
+                            attModel.StartDate = reader["start_date"] != DBNull.Value ? long.Parse(reader["start_date"].ToString()) : 0;
                             attModel.FileName = reader["filename"] != null ? reader["filename"].ToString() : "";
                             attModel.UtiName = reader["uti_type"] != null ? reader["uti_type"].ToString() : "";
                             attModel.MimeType = reader["mime_type"] != null ? reader["mime_type"].ToString() : "";

@@ -210,8 +210,8 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
                             AttachModel.RowID = SqlReader["ROWID"] != null ? Convert.ToInt32(SqlReader["ROWID"]) : 0;
                             // A NULL guid becomes an empty string.
                             AttachModel.AttGUID = SqlReader["guid"]!=DBNull.Value ? SqlReader["guid"].ToString() : "";
-                            AttachModel.CreateDate = SqlReader["created_date"] != null ? long.Parse(SqlReader["created_date"].ToString()) : 0;
-                            AttachModel.StartDate = SqlReader["start_date"] != null ? long.Parse(SqlReader["start_date"].ToString()) : 0;
+                            AttachModel.CreateDate = SqlReader["created_date"] != DBNull.Value ? long.Parse(SqlReader["created_date"].ToString()) : 0;
+                            AttachModel.StartDate = SqlReader["start_date"] != DBNull.Value ? long.Parse(SqlReader["start_date"].ToString()) : 0;
                             AttachModel.FileName = SqlReader["filename"] != null ? SqlReader["filename"].ToString() : "";
                             AttachModel.UtiName = SqlReader["uti"] != null ? SqlReader["uti"].ToString() : "";
                             AttachModel.MimeType = SqlReader["mime_type"] != null ? SqlReader["mime_type"].ToString() : "";

@@ -103,9 +103,9 @@ namespace PhoneBrowseUI.BackUp.DeviceSMS
                 smsWriter.WriteLine("--------------------------------" + DateTime.Now + "--------------------------------");
                 foreach (MessageModel sms in ChatItem.MsgModelList)
                 {
-                    // IsRead is what decides whether a message is written as received ("from") or
-                    // as sent ("Send to").
-                    String chatinfor = (sms.IsRead) ? "from \"{0}\" message, Date:{1}" : "Send to \"{0}\" message, Date:{1}";
+                    // IsSent is what decides whether a message is written as sent ("Send to") or
+                    // as received ("from").
+                    String chatinfor = (!sms.IsSent) ? "from \"{0}\" message, Date:{1}" : "Send to \"{0}\" message, Date:{1}";
                     smsWriter.WriteLine(string.Format(chatinfor, ChatItem.ChatIdentifier, sms.MsgDateText));
                     smsWriter.WriteLine(sms.MsgText);
                     if (sms.AttachmentList != null && sms.AttachmentList.Count > 0)

@@ -403,10 +403,11 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
                     try
                     {
                         List<object> list = selectedItems.Select(n => (object)n.Key).ToList();
-                        Delete(list);
-                        // Rows are removed locally whatever Delete returned, even when the device
-                        // call failed.
-                        RefreshUIAfterDelete();
+                        // Rows are removed locally only when the device call succeeded.
+                        if (Delete(list))
+                        {
+                            RefreshUIAfterDelete();
+                        }
                     }
                     catch (Exception ex)
                     {

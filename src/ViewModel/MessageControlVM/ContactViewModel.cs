@@ -615,11 +615,12 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
 
                     try
                     {
-                        Delete(removeIDlist);
                         // Rows are removed locally from selectedItems without re-querying the
-                        // device. This happens whatever Delete returns; only an exception skips
-                        // it.
-                        RefreshUIAfterDelete();
+                        // device, and only when Delete reports success.
+                        if (Delete(removeIDlist))
+                        {
+                            RefreshUIAfterDelete();
+                        }
                     }
                     catch (Exception ex)
                     {

@@ -347,7 +347,7 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
         }
         /// <summary>
         /// The selected keys are taken as objects because DelNotes takes a List&lt;object&gt;. The
-        /// UI rows are removed after the call whether or not it returned success.
+        /// UI rows are removed after the call only when it returned success.
         /// </summary>
         private void DeleteEvent(Object sender)
         {
@@ -359,9 +359,10 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
 
                     try
                     {
-                        Delete(idlist);
-
-                        RefreshUIAfterDelete();
+                        if (Delete(idlist))
+                        {
+                            RefreshUIAfterDelete();
+                        }
                     }
                     catch (Exception excp)
                     {
