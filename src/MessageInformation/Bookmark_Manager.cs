@@ -547,7 +547,7 @@ namespace PhoneBrowseUI.MessageInformation
             sendMsgList = new List<object>();
             sendMsgList.Add("SDMessageSyncDataClassWithDevice");
             sendMsgList.Add("com.apple.Bookmarks");
-            sendMsgList.Add("Notes-Device-Anchor");
+            sendMsgList.Add("Bookmarks-Device-Anchor");
             sendMsgList.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             sendMsgList.Add(106);
             sendMsgList.Add("___EmptyParameterString___");

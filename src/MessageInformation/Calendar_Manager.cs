@@ -436,7 +436,7 @@ namespace PhoneBrowseUI.MessageInformation
             msg_obj_array.Add("SDMessageSyncDataClassWithDevice");
             msg_obj_array.Add("com.apple.Calendars");
             // This anchor differs from the ones QueryAllCalendars and DelCalendars send.
-            msg_obj_array.Add("Notes-Device-Anchor");
+            msg_obj_array.Add("Calendars-Device-Anchor");
             msg_obj_array.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             msg_obj_array.Add(106);
             msg_obj_array.Add("___EmptyParameterString___");
@@ -697,7 +697,7 @@ namespace PhoneBrowseUI.MessageInformation
             msg_obj_array = new List<object>();
             msg_obj_array.Add("SDMessageSyncDataClassWithDevice");
             msg_obj_array.Add("com.apple.Calendars");
-            msg_obj_array.Add("Notes-Device-Anchor");
+            msg_obj_array.Add("Calendars-Device-Anchor");
             msg_obj_array.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             msg_obj_array.Add(106);
             msg_obj_array.Add("___EmptyParameterString___");

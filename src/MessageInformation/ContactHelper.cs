@@ -159,19 +159,19 @@ namespace PhoneBrowseUI.MessageInformation
              }
              else if (array[0].ToUpper() ==DOMAIN_N )
              {
-                 // The first three ';' components go to FirstName, LastName and MiddleName in that
-                 // order. Empty components leave the existing property unchanged. For example,
-                 // "A;B;;" sets FirstName "A" and LastName "B".
+                 // The first three ';' components go to LastName, FirstName and MiddleName in that
+                 // order, as vCard gives family name first. Empty components leave the existing
+                 // property unchanged. For example, "A;B;;" sets LastName "A" and FirstName "B".
                  var ns = ParseValue(array[2]);
                  if (ns != null && ns.Count() > 0)
                  {
                      if (!string.IsNullOrEmpty(ns[0]))
                      {
-                         model.FirstName = ns[0];
+                         model.LastName = ns[0];
                      }
                      if (ns.Count() > 1 && !string.IsNullOrEmpty(ns[1]))
                      {
-                         model.LastName = ns[1];
+                         model.FirstName = ns[1];
                      }
                      if (ns.Count() > 2 && !string.IsNullOrEmpty(ns[2]))
                      {

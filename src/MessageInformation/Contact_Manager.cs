@@ -1643,7 +1643,7 @@ namespace PhoneBrowseUI.MessageInformation
                                                 innerDic[RECORD_ENTITY_NAME] = DOMAIN_PHONE_NUMBER;
                                                 innerDic[ITEM_CONTACT_KEY] = new List<object>() { contactID.ToString() };
                                                 string typeString = null;
-                                                if (dicLabel.Keys.Count >= label)
+                                                if (dicLabel.ContainsKey(label.ToString()))
                                                 {
                                                     typeString = dicLabel[label.ToString()].ToString().ToLower();
                                                     // An "iphone" label is kept as the label "iPhone",
@@ -1680,7 +1680,7 @@ namespace PhoneBrowseUI.MessageInformation
                                                 innerDic[RECORD_ENTITY_NAME] = DOMAIN_EMAIL_ADDRESS;
                                                 innerDic[ITEM_CONTACT_KEY] = new List<object>() { contactID.ToString() };
                                                 string typeString = null;
-                                                if (dicLabel.Count() >= label)
+                                                if (dicLabel.ContainsKey(label.ToString()))
                                                 {
                                                     typeString = dicLabel[label.ToString()].ToString().ToLower();
                                                 }
@@ -1710,7 +1710,7 @@ namespace PhoneBrowseUI.MessageInformation
                                                 innerDic[RECORD_ENTITY_NAME] = DOMAIN_STREET_ADDRESS;
                                                 innerDic[ITEM_CONTACT_KEY] = new List<object>() { contactID.ToString() };
                                                 string typeString = null;
-                                                if (dicLabel.Count() >= label)
+                                                if (dicLabel.ContainsKey(label.ToString()))
                                                 {
                                                     typeString = dicLabel[label.ToString()].ToString().ToLower();
                                                 }
@@ -1733,7 +1733,7 @@ namespace PhoneBrowseUI.MessageInformation
                                                         {
                                                             int subKey = reader3["key"] != DBNull.Value ? Convert.ToInt32(reader3["key"]) : 0;
                                                             string value = reader3["value"] != DBNull.Value ? reader3["value"].ToString() : "";
-                                                            if (dicKey.Count() >= subKey)
+                                                            if (dicKey.ContainsKey(subKey.ToString()))
                                                             {
                                                                 string subMarkString = dicKey[subKey.ToString()].ToString();
                                                                 innerDic[subMarkString] = value;
@@ -1763,7 +1763,7 @@ namespace PhoneBrowseUI.MessageInformation
                                                 innerDic[RECORD_ENTITY_NAME] = DOMAIN_DATE;
                                                 innerDic[ITEM_CONTACT_KEY] = new List<object>() { contactID.ToString() };
                                                 string typeString = null;
-                                                if (dicLabel.Count() >= label)
+                                                if (dicLabel.ContainsKey(label.ToString()))
                                                 {
                                                     typeString = dicLabel[label.ToString()].ToString().ToLower();
                                                 }
@@ -1772,14 +1772,13 @@ namespace PhoneBrowseUI.MessageInformation
                                                     typeString = "other";
                                                 }
                                                 innerDic[ITEM_TYPE_KEY] = typeString;
-                                                // Dates are stored as numbers in text. The value is
-                                                // cut to a whole uint before conversion, and an
-                                                // empty value leaves the entry without a value
-                                                // field.
+                                                // Dates are stored as numbers in text, seconds from
+                                                // 2001 (negative before it), and an empty value
+                                                // leaves the entry without a value field.
                                                 if (!string.IsNullOrEmpty(value))
                                                 {
                                                     double timeStamp = Convert.ToDouble(value);
-                                                    DateTime useTime = CalrivioPodLib.Parsers.Helpers.GetDateTimeFromTimeStamp((uint)timeStamp);
+                                                    DateTime useTime = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(timeStamp).ToLocalTime();
                                                     innerDic[ITEM_VALUE_KEY] = useTime;
                                                 }
                                                 dateDic[currentSingleKey] = innerDic;
@@ -1803,7 +1802,7 @@ namespace PhoneBrowseUI.MessageInformation
                                                 innerDic[RECORD_ENTITY_NAME] = DOMAIN_URL;
                                                 innerDic[ITEM_CONTACT_KEY] = new List<object>() { contactID.ToString() };
                                                 string typeString = null;
-                                                if (dicLabel.Keys.Count() >= label)
+                                                if (dicLabel.ContainsKey(label.ToString()))
                                                 {
                                                     typeString = dicLabel[label.ToString()].ToString().ToLower();
                                                 }
@@ -1833,7 +1832,7 @@ namespace PhoneBrowseUI.MessageInformation
                                                 innerDic[RECORD_ENTITY_NAME] = DOMAIN_RELATED_NAME;
                                                 innerDic[ITEM_CONTACT_KEY] = new List<object>() { contactID.ToString() };
                                                 string typeString = null;
-                                                if (dicLabel.Keys.Count() >= label)
+                                                if (dicLabel.ContainsKey(label.ToString()))
                                                 {
                                                     typeString = dicLabel[label.ToString()].ToString().ToLower();
                                                 }
@@ -1863,9 +1862,9 @@ namespace PhoneBrowseUI.MessageInformation
                                                 innerDic[RECORD_ENTITY_NAME] = DOMAIN_IM;
                                                 innerDic[ITEM_CONTACT_KEY] = new List<object>() { contactID.ToString() };
                                                 string typeString = null;
-                                                if (dicLabel.Count() >= label)
+                                                if (dicLabel.ContainsKey(label.ToString()))
                                                 {
-                                                    typeString = dicLabel[(label - 1).ToString()].ToString().ToLower();
+                                                    typeString = dicLabel[label.ToString()].ToString().ToLower();
                                                 }
                                                 else
                                                 {
@@ -1881,7 +1880,7 @@ namespace PhoneBrowseUI.MessageInformation
                                                         {
                                                             int subkey = reader2Sub["key"] != DBNull.Value ? Convert.ToInt32(reader2Sub["key"]) : 0;
                                                             string value = reader2Sub["value"] != DBNull.Value ? reader2Sub["value"].ToString() : "";
-                                                            if (dicKey.Count() >= subkey)
+                                                            if (dicKey.ContainsKey(subkey.ToString()))
                                                             {
                                                                 string subkeyString = dicKey[subkey.ToString()].ToString();
                                                                 innerDic[subkeyString] = value;
@@ -1914,7 +1913,7 @@ namespace PhoneBrowseUI.MessageInformation
                                                 innerDic[RECORD_ENTITY_NAME] = DOMAIN_URL;
                                                 innerDic[ITEM_CONTACT_KEY] = new List<object>() { contactID.ToString() };
                                                 string typeString = null;
-                                                if (dicLabel.Count() >= label)
+                                                if (dicLabel.ContainsKey(label.ToString()))
                                                 {
                                                     typeString = dicLabel[label.ToString()].ToString().ToLower();
                                                 }
@@ -1932,7 +1931,7 @@ namespace PhoneBrowseUI.MessageInformation
                                                         {
                                                             int subID = sqladdrssreader["key"] != DBNull.Value ? Convert.ToInt32(sqladdrssreader["key"]) : 0;
                                                             string subValue = sqladdrssreader[ITEM_VALUE_KEY] != DBNull.Value ? sqladdrssreader[ITEM_VALUE_KEY].ToString() : "";
-                                                            if (dicKey.Count() >= subID)
+                                                            if (dicKey.ContainsKey(subID.ToString()))
                                                             {
                                                                 string subLabel = dicKey[subID.ToString()].ToString();
                                                                 innerDic[subLabel] = subValue;
@@ -2049,7 +2048,7 @@ namespace PhoneBrowseUI.MessageInformation
                             if (!string.IsNullOrEmpty(birthday))
                             {
                                 double timeStamp = Convert.ToDouble(birthday);
-                                DateTime useTime = CalrivioPodLib.Parsers.Helpers.GetDateTimeFromTimeStamp((uint)timeStamp);
+                                DateTime useTime = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(timeStamp).ToLocalTime();
                                 contactInfoDic[RECORD_BIRTHDAY] = useTime;
                             }
                             string jobTitle = personInfoReader.IsDBNull(12) ? "" : personInfoReader.GetString(12);
@@ -2106,7 +2105,7 @@ namespace PhoneBrowseUI.MessageInformation
         {
             object ret = null;
             // Returns null when the image connection is not open or the contact has no image row.
-            if (_addressBookImagesConnection.State == ConnectionState.Open)
+            if (_addressBookImagesConnection != null && _addressBookImagesConnection.State == ConnectionState.Open)
             {
                 StringBuilder stringBuilder = new StringBuilder();
                 stringBuilder.Append("SELECT data FROM ABFullSizeImage WHERE record_id =@record_id");

@@ -18,10 +18,10 @@ public class ContactImportTests
     public void ReadsCardsAndBuildsTheSyncDictionary()
     {
         string path = WriteVcf(string.Join("\n",
-            "BEGIN:VCARD", "VERSION:3.0", "FN:Ann Lee", "N:Ann;Lee;;;",
+            "BEGIN:VCARD", "VERSION:3.0", "FN:Ann Lee", "N:Lee;Ann;;;",
             "TEL;TYPE=CELL:+1 555 0100", "EMAIL;TYPE=WORK:ann@example.org",
             "ADR;TYPE=HOME:;;1 Main St;Town;ST;12345;US", "END:VCARD",
-            "BEGIN:VCARD", "VERSION:3.0", "N:Bob;Stone;;;", "TEL;TYPE=FAX,WORK:555 0200", "END:VCARD"));
+            "BEGIN:VCARD", "VERSION:3.0", "N:Stone;Bob;;;", "TEL;TYPE=FAX,WORK:555 0200", "END:VCARD"));
         ContactHelper helper = new ContactHelper(path);
 
         var list = helper.Read();
@@ -56,7 +56,7 @@ public class ContactImportTests
     [Fact]
     public void AnAddressWithoutSevenPartsIsDroppedAndAFileWithoutCardsGivesNothing()
     {
-        var list = new ContactHelper(WriteVcf("BEGIN:VCARD\nN:Cy;Moe;;;\nADR:;;Street;Town\nEND:VCARD\n")).Read();
+        var list = new ContactHelper(WriteVcf("BEGIN:VCARD\nN:Moe;Cy;;;\nADR:;;Street;Town\nEND:VCARD\n")).Read();
         Assert.Equal("Cy", Assert.Single(list).FirstName);
         Assert.Null(list[0].StreetAddressList);
 

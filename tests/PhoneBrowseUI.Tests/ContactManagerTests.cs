@@ -66,7 +66,7 @@ public class ContactManagerTests
         var manager = new Contact_Manager(Device());
         Query(manager);
         string vcf = Path.Combine(TestEnv.NewFolder("vcf"), "c.vcf");
-        File.WriteAllText(vcf, "BEGIN:VCARD\nN:Cleo;Park;;;\nTEL;TYPE=HOME:555 0300\nEMAIL:cleo@example.org\nEND:VCARD\n");
+        File.WriteAllText(vcf, "BEGIN:VCARD\nN:Park;Cleo;;;\nTEL;TYPE=HOME:555 0300\nEMAIL:cleo@example.org\nEND:VCARD\n");
         var helper = new ContactHelper(vcf);
         D added = helper.BuildTopDic(helper.Read());
 
@@ -140,6 +140,34 @@ public class ContactManagerTests
         manager.CloseMobileSync();
 
         Assert.Equal(new[] { "1" }, Query(manager).Keys);
+    }
+
+    [Fact]
+    public void ReadsContactsFromTheAddressBookDatabaseOfTheFileRelay()
+    {
+        string folder = TestEnv.NewDeviceFolder();
+        string db = Path.Combine(folder, "Root", "private", "var", "mobile", "Library", "AddressBook", "AddressBook.sqlitedb");
+        Directory.CreateDirectory(Path.GetDirectoryName(db));
+        File.WriteAllBytes(db, BackupFixture.Sqlite(
+            "CREATE TABLE ABPerson(ROWID INTEGER PRIMARY KEY, First TEXT, Last TEXT, Middle TEXT, FirstPhonetic TEXT, MiddlePhonetic TEXT, LastPhonetic TEXT, Organization TEXT, Department TEXT, Note TEXT, Kind INTEGER, Birthday TEXT, JobTitle TEXT, Nickname TEXT, Prefix TEXT, Suffix TEXT)",
+            "CREATE TABLE ABMultiValueLabel(value TEXT)",
+            "CREATE TABLE ABMultiValueEntryKey(value TEXT)",
+            "CREATE TABLE ABMultiValue(UID INTEGER PRIMARY KEY, record_id INTEGER, property INTEGER, identifier INTEGER, label INTEGER, value TEXT)",
+            "CREATE TABLE ABMultiValueEntry(parent_id INTEGER, key INTEGER, value TEXT)",
+            "INSERT INTO ABPerson(ROWID, First, Birthday) VALUES(1, 'Ann', '-284040000')",
+            "INSERT INTO ABMultiValueLabel VALUES('_$!<Mobile>!$_'), ('_$!<Work>!$_')",
+            "INSERT INTO ABMultiValueEntryKey VALUES('username'), ('service')",
+            "INSERT INTO ABMultiValue VALUES(1, 1, 3, 0, NULL, '555 0100'), (2, 1, 13, 0, 2, NULL)",
+            "INSERT INTO ABMultiValueEntry VALUES(2, 1, 'ann'), (2, 2, 'Chat')"));
+        var manager = new Contact_Manager(TestEnv.Connect(folder));
+
+        manager.GetContactSqlitePathFileRelay();
+        D ann = manager.QueryPersionFromSqliteByContactID(1);
+        manager.CloseSqliteConnection();
+
+        Assert.Equal(1992, ((System.DateTime)Fields(ann)["birthday"]).Year);
+        Assert.Equal("other", ((D)((D)ann[Phone])["3/1/0"])["type"]);
+        Assert.Equal("work", ((D)((D)ann["com.apple.contacts.IM"])["13/1/0"])["type"]);
     }
 
     /// <summary>Without a sync service every reply is null; each session must still end.</summary>

@@ -1067,9 +1067,9 @@ namespace PhoneBrowseUI.ViewModel.MessageControlVM
                     stringBuilder.AppendLine("BEGIN:VCARD");
                     stringBuilder.AppendLine("VERSION:3.0");
                     stringBuilder.AppendLine("FN;CHARSET=utf-8:" + model.FullName);
-                    // Components are written in the order first, last, middle. ContactHelper must
-                    // read N in this same order for a round trip to keep the names.
-                    stringBuilder.AppendLine("N;CHARSET=utf-8:" + model.FirstName + ";" + model.LastName + ";" + model.MiddleName);
+                    // Components are written in the vCard order last, first, middle. ContactHelper
+                    // reads N in this same order for a round trip to keep the names.
+                    stringBuilder.AppendLine("N;CHARSET=utf-8:" + model.LastName + ";" + model.FirstName + ";" + model.MiddleName);
 
                     // Birthdate is nullable. The date is written date-only as yyyy-MM-dd.
                     if (model.Birthdate != null)
