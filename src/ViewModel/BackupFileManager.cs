@@ -379,8 +379,9 @@ namespace PhoneBrowseUI.ViewModel
                         }
 
                         // Only the top-level folder gets a result entry. Its nested items are not
-                        // counted one by one, save failed copies. A folder cut short by a break, such as running out
-                        // of space, is recorded as cancelled, as the items after it are.
+                        // counted one by one, save failed copies. A folder cut short by a break,
+                        // such as running out of space, is recorded as cancelled, as the items
+                        // after it are.
                         if (IsRoot && !threadBreak)
                         {
                             ResultList.MediaSuccessCount++;

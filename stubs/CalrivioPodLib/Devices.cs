@@ -209,12 +209,6 @@ namespace CalrivioPodLib.Parsers
             return Epoch2001.AddSeconds(timeStamp).ToLocalTime();
         }
 
-        /// <summary>Seconds since 2001-01-01 UTC, as local time.</summary>
-        public static DateTime GetDateTimeFromTimeStamp(uint timeStamp)
-        {
-            return GetDateTimeFromTimeStamp2001(timeStamp);
-        }
-
         /// <summary>A duration in seconds as hh:mm:ss.</summary>
         public static string GetProgressTimeString(long seconds)
         {
